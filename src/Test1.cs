@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Queues actions from any thread and runs them in Update on the main thread.
+/// </summary>
+public class Test1 : MonoBehaviour
+{
+    System.Object sync = new System.Object();
+    List<Action> actions = new List<Action>();
+
+    // Update is called once per frame
+    void Update()
+    {
+        // The lock is held while queued actions run, so Execute blocks until the batch finishes.
+        lock (sync)
+        {
+            while (actions.Count > 0)
+            {
+                actions[0].Invoke();
+                actions.RemoveAt(0);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Adds the action, then parks the calling thread until it is interrupted or the sleep runs
+    /// out.
+    /// </summary>
+    public void Execute(Action action)
+    {
+        lock (sync)
+        {
+            actions.Add(action);
+        }
+
+        try
+        {
+            System.Threading.Thread.Sleep(100000);
+        }
+        catch (System.Threading.ThreadInterruptedException)
+        {
+        }
+        finally
+        {
+
+        }
+    }
+}
