@@ -170,7 +170,7 @@ public class BankActionSave
             return false;
         }
 
-        if (data.BankType.type != BankActionType.HARD_SELL)
+        if (data.BankType.type != BankTypeData.HERO_STOCK_TYPE)
         {
             return false;
         }

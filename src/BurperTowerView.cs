@@ -95,16 +95,16 @@ public class BurperTowerView : TowerView2d {
 
         var targetPos = animator2D.GetPoint("shell2");
         var delta1 = targetPos - shellPos;
-        var angle = Utils2d.CalculateAngleByDirection(delta1);
-        var angDelta = Mathf.Abs(angle - oldAngle);
+        var shellAngle = Utils2d.CalculateAngleByDirection(delta1);
+        var angDelta = Mathf.Abs(shellAngle - oldAngle);
         // Written as !(>) so a NaN angle also returns early.
         if (!(angDelta > 0.001f))
             return;
 
         // Rotates by the difference from the last applied angle, so oldAngle must always match the
         // transform's real rotation.
-        burpAnimator1.transform.Rotate(Vector3.forward, angle - oldAngle);
-        oldAngle = angle;
+        burpAnimator1.transform.Rotate(Vector3.forward, shellAngle - oldAngle);
+        oldAngle = shellAngle;
 
         bool isBot = animator2D.HasPoint("shell_bottom");
         botShift = isBot ? -0.03f : 0.0001f;

@@ -1,4 +1,3 @@
-using Kingdom.Util;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -114,7 +114,7 @@ public class FireTraceModel
     // An instant hit adds no flight segment, so the trace only marks the shot start.
     if (delay > 0.001f)
     {
-      _pathHistory.AppendImpulse(fireTime, hitTime);
+      _pathHistory.AppendImpulse(fireTime, hitTime, 1f);
     }
 
     return hitTime;

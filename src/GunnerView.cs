@@ -13,6 +13,10 @@ public class GunnerView : MonoBehaviour
     /// </summary>
     protected float lastAttack = float.MinValue;
     protected float lastAngle = float.MinValue;
+    /// <summary>
+    /// Turns smaller than this many degrees keep the current facing.
+    /// </summary>
+    protected const float AngleStep = 10f;
 
     public virtual void Awake()
     {

@@ -44,8 +44,8 @@ public class HeroIconPanel : MonoBehaviour {
     }
 
     public void AnimateLvlUp() {
-        _bottomAnimator.Play(UnitAnimator.State.attack);
-        _topAnimator.Play(UnitAnimator.State.attack);
+        _bottomAnimator.Play(new[] { UnitAnimator.State.attack });
+        _topAnimator.Play(new[] { UnitAnimator.State.attack });
         _sizeAnimator.SetTrigger("Animate");
     }
 

@@ -58,12 +58,12 @@ public class HolyLaternTowerView : TowerView2d {
         var targetPos = animator2D.GetPoint("shell2");
         // Measured from the shine's new position so the angle matches where it now sits.
         var delta1 = targetPos - shineAnimator2D.transform.position;
-        var angle = Utils2d.CalculateAngleByDirection(delta1);
-        var angDelta = Mathf.Abs(angle - oldAngle);
+        var shellAngle = Utils2d.CalculateAngleByDirection(delta1);
+        var angDelta = Mathf.Abs(shellAngle - oldAngle);
         if (angDelta > 0.001f)
         {
-            shineAnimator2D.transform.Rotate(Vector3.forward, angle - oldAngle);
-            oldAngle = angle;
+            shineAnimator2D.transform.Rotate(Vector3.forward, shellAngle - oldAngle);
+            oldAngle = shellAngle;
 
             bool isBot = animator2D.HasPoint("shell_bottom");
             botShift = isBot ? -0.03f : 0.0001f;

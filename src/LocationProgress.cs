@@ -8,6 +8,15 @@ using UnityEngine;
 /// </summary>
 public class LocationProgress
 {
+    /// <summary>
+    /// The level modes counted as difficulties, by their index in the location's level list.
+    /// </summary>
+    public enum DifficultyLevel
+    {
+        Normal = 0,
+        Hard = 1
+    }
+
     public readonly int locationId;
     public readonly List<bool> levelCompleteList = new List<bool>(3);
     public readonly List<bool> useAbilityList = new List<bool>(3);

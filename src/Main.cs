@@ -195,6 +195,8 @@ public class Main : MonoBehaviour
         SharedPrefs.Init();
         LocalNotification.Init();
 
+        // The stored settings replace the scene's defaults before anything saves them back.
+        globalSceneSave = LoadFromPlayerPrefs();
         IsMusicOn = globalSceneSave.IsMusicOn;
         IsEffectsOn = globalSceneSave.IsEffectsOn;
 

@@ -192,12 +192,12 @@ public class PlayerController
     }
 
     /// <summary>
-    /// Only NORMAL-mode wins are recorded. Any other mode returns null with no reward and no save.
+    /// Only GamePlay-mode wins are recorded. Any other mode returns null with no reward and no save.
     /// Otherwise this returns the location's progress after marking the level complete.
     /// </summary>
     public LocationProgress SaveLevelComplete(LevelModel level, int livesCount, int duration)
     {
-        if (level.WorkMode != LevelModel.Mode.NORMAL)
+        if (level.WorkMode != LevelModel.PlayMode.GamePlay)
             return null;
         // ChestDropList collects this win's rewards. It has to be cleared first so drops from an
         // earlier level are not applied again.
@@ -1448,7 +1448,7 @@ public class PlayerController
 
     public void SetHasLowMemory()
     {
-        if (Model.currentQuality == PlayerModel.QualityType.standart)
+        if (Model.currentQuality == PlayerModel.QualityType.recommended)
             // Minimal is 1512
             Model.HasLowMemory = SystemInfo.systemMemorySize < 1512;
         else if (Model.currentQuality == PlayerModel.QualityType.low)

@@ -1799,6 +1799,21 @@ public class PlayerModel
         GP = 4,
     }
 
+    /// <summary>
+    /// Tower lines whose kills count into their own achievement group.
+    /// </summary>
+    public enum ProgressType
+    {
+        Catapult = AchievementData.KILL_BY_SALT_CATAPULT_GROUP_ID,
+        HolyArrow = AchievementData.KILL_BY_HOLY_POST_GROUP_ID,
+        MagicBomb = AchievementData.KILL_BY_ORGAN_GROUP_ID,
+        Tower = AchievementData.KILL_BY_HOLY_PUMP_GROUP_ID,
+        Ballista = AchievementData.KILL_BY_BALLISTA_GROUP_ID,
+        MagicMortair = AchievementData.KILL_BY_LANTERN_GROUP_ID,
+        SulfurWell = AchievementData.KILL_BY_BURP_GROUP_ID,
+        GoldenMace = AchievementData.KILL_BY_HOLY_BOOM_GROUP_ID
+    }
+
     public enum QualityType
     {
         recommended = 0,

@@ -1,4 +1,3 @@
-using Assets.Code;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

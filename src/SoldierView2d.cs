@@ -20,6 +20,14 @@ public class SoldierView2d : SoldierView {
     protected float lastSpell = float.MinValue;
     private float lastAction = float.MinValue;
 
+    /// <summary>
+    /// Length of this soldier's idle action.
+    /// </summary>
+    private float IdleAnimationTime
+    {
+        get { return Animator2D.GetLength(Animator2D.GetName(UnitAnimator.State.idle)); }
+    }
+
     protected UnitAnimator Animator2D
     {
         get

@@ -6,6 +6,8 @@ using UnityEngine.Purchasing.Security;
 
 namespace Log
 {
+	using GameServer = Garmerel.Server.GameServer;
+
 	/// <summary>
 	/// One store receipt waiting for server verification.
 	/// </summary>
@@ -98,7 +100,7 @@ namespace Log
 			{
 				// On failure, the head is kept and the flag is cleared, so the next SendToServer
 				// call retries the same receipt. On success, the next receipt is sent at once.
-				if (status == GameServer.ResponseStatus.Success && _receiptList.Count > 0)
+				if (status == GameServer.ResponseStatus.Ready && _receiptList.Count > 0)
 				{
 					_receiptList.RemoveAt(0);
 

@@ -8,6 +8,8 @@ using UnityEngine;
 
 namespace Log
 {
+	using GameServer = Garmerel.Server.GameServer;
+
 	/// <summary>
 	/// One player-action record. JsonUtility serializes it both for PlayerPrefs and for the message
 	/// to the server, so only public fields are included.
@@ -351,8 +353,8 @@ namespace Log
 			var data = new PlayerActionData
 			{
 				type = type.ToString(),
-				client_date = PFExtension.GetDatestamp() * 1000,
-				client_stamp = PFExtension.GetTimestamp() * 1000,
+				client_date = PFExtension.GetDatestamp() * 1000L,
+				client_stamp = PFExtension.GetTimestamp() * 1000L,
 				platform = DeviceInfo.Platform,
 				lang = Application.systemLanguage.ToString(),
 				device = SystemInfo.deviceModel,
@@ -366,7 +368,7 @@ namespace Log
 			// defaults.
 			if (Main.Instance != null)
 			{
-				data.register_stamp = Main.Instance.registerStamp * 1000;
+				data.register_stamp = Main.Instance.registerStamp * 1000L;
 				data.session_id = Main.Instance.sessionCount;
 				data.payments_amount = Main.Instance.paymentAmount;
 				data.payments_count = Main.Instance.paymentCount;
@@ -381,8 +383,8 @@ namespace Log
 					var model = Main.Instance.player.Model;
 					data.level_id_max = model.GetLastOpenedLocation();
 					data.level_max = model.GetLastCompleteLevel();
-					data.soft = model.currencyDict[(int)CurrencyType.Soft];
-					data.hard = model.currencyDict[(int)CurrencyType.Hard];
+					data.soft = model.currencyDict[(int)CurrencyTypeData.Type.Gold];
+					data.hard = model.currencyDict[(int)CurrencyTypeData.Type.Ruby];
 					// Every chosen tower id must be in TowerTypeData.itemDic, or building the
 					// record throws.
 					data.start_towers = model.choosedTowerList.Select(towerId => TowerTypeData.itemDic[towerId].rootGenId).ToArray();
@@ -445,7 +447,7 @@ namespace Log
 			{
 				// Success removes the head and sends the next record. Failure keeps the head for a
 				// later retry. Either way, the queue is saved once the chain stops.
-				if (status == GameServer.ResponseStatus.Success && _logList.Count > 0)
+				if (status == GameServer.ResponseStatus.Ready && _logList.Count > 0)
 				{
 					_logList.RemoveAt(0);
 

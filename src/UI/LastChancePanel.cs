@@ -1,4 +1,3 @@
-using LegendOfTheSquad.DataStructs;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -547,7 +547,7 @@ namespace UI
                 (int) level.baseHealthHistory[levelView.LocalTime],
                 level.data.baseMaxHp);
             OpenPanel<BaseWinPanel>("GUI/LevelWinPanel")
-                .Load(this);
+                .Load(this, false);
             levelView.PauseGame();
             levelView.Layers.camera.enabled = false;
         }

@@ -12,6 +12,8 @@ using UnityEngine.UI;
 
 namespace UI
 {
+    using GameServer = Garmerel.Server.GameServer;
+
     /// <summary>
     /// Startup screen: runs the disclaimer, connectivity, sign-in, id, version and save checks on
     /// the first visit, and shows the save-slot view on later visits.
@@ -378,7 +380,7 @@ namespace UI
             _progressStatus = LocaleData.instance.loadServerProgress;
             GameServerAPI.SaveToServer(null, (status, response) =>
             {
-                if (status == GameServer.ResponseStatus.Success && response != null)
+                if (status == GameServer.ResponseStatus.Ready && response != null)
                 {
                     DebugLogger.StepTracking("Load", "SrvSav");
                     _serverSave = JsonUtility.ToJson(response);

@@ -1,4 +1,3 @@
-using Sounds;
 using UnityEngine;
 using UnityEngine.UI;
 

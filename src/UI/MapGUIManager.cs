@@ -8,7 +8,6 @@ using DorbeVans;
 using UI.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = UnityEngine.Debug;
 
 namespace UI
 {
@@ -799,7 +798,7 @@ namespace UI
 
             // Seven or fewer visible non-chest drops use the small panel; more than seven use the
             // big one.
-            BaseWinPanel panel = this.OpenPanel<BaseWinPanel>(nonChestItems.Count <= 7 ? "GUI/MapWinSmallPanel" : "GUI/MapWinBigPanel", needAds: false);
+            BaseWinPanel panel = this.OpenPanel<BaseWinPanel>(nonChestItems.Count <= 7 ? "GUI/MapWinSmallPanel" : "GUI/MapWinBigPanel");
             panel.Load(this, needAds);
 
             // Clear chest drop after loading
@@ -849,7 +848,7 @@ namespace UI
         /// </summary>
         private void ShowCompensationAlert(Action callback)
         {
-            WipeAlert panel = this.OpenPanel<WipeAlert>("GUI/CompensationAlert", true, true, needAds: false);
+            WipeAlert panel = this.OpenPanel<WipeAlert>("GUI/CompensationAlert", true, true);
 
             panel.Load(delegate
             {

@@ -8,7 +8,6 @@ namespace UI
     using System.Linq;
     using PFExtensions;
     using UI.Tutorial;
-    using UI.Utils;
     using UnityEngine;
     using UnityEngine.UI;
 
@@ -429,10 +428,10 @@ namespace UI
             }
                 
             bottomController.SetDrop(
-                gold: dropGold,
-                diamonds: dropDiamonds,
-                towerCount: dropFragmentsOrder,
-                buffCount: dropBuffs);
+                hard: dropGold,
+                soft: dropDiamonds,
+                fragment: dropFragmentsOrder,
+                buff: dropBuffs);
         }
 
         private void LoadSecondDrop(int levelId)
@@ -450,7 +449,7 @@ namespace UI
                 }
             }
 
-            bottomController.SetDrop(gold: 0, diamonds: dropDiamonds, towerCount: 0, buffCount: 0);
+            bottomController.SetDrop(hard: 0, soft: dropDiamonds, fragment: 0, buff: 0);
         }
 
         public void ReloadSelected(TowerTypeData data)

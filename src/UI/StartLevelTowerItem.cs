@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using UnityEngine.Advertisements;
-using SystemEx;
-using Network;
 namespace UI
 {
     /// <summary>

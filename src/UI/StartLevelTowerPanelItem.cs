@@ -66,7 +66,7 @@ namespace UI
 
             infoBtn.onClick.RemoveAllListeners();
             infoBtn.onClick.AddListener(delegate () {
-                panel.sceneManager.OpenTowerInfoPanel(data, inChooseTowerPanel: true, needToHideBgPanel: true);
+                panel.sceneManager.OpenTowerInfoPanel(data, onTop: true);
             });
         }
 

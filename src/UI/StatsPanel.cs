@@ -1,6 +1,5 @@
 using System;
 using Garmerel.Uniswf;
-using Sounds;
 using UnityEngine;
 using UnityEngine.UI;
 

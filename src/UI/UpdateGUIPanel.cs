@@ -443,7 +443,7 @@ namespace UI
         private void AnimateUpgradeEffect()
         {
             effect3d.SetActive(true);
-            swfAnimator.Play(UnitAnimator.State.attack);
+            swfAnimator.Play(new[] { UnitAnimator.State.attack });
             iconAnimator.SetTrigger("Animate");
 
             // The effect is hidden again after 0.75 seconds.

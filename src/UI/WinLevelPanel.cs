@@ -1,5 +1,4 @@
 using System.Linq;
-using force;
 using UnityEngine;
 using UnityEngine.UI;
 

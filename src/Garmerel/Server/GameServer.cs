@@ -9,7 +9,6 @@ using System.Text;
 using PFExtensions;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace Garmerel.Server
 {

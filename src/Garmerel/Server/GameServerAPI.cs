@@ -2,10 +2,11 @@ using System;
 using UnityEngine;
 using GameServer;
 using Garmerel.Native.Crossplatform;
-using Garmerel.JSON;
 
 namespace Garmerel.Server
 {
+    using ResponseStatus = GameServer.ResponseStatus;
+
     public class GameServerAPI
     {
 
@@ -54,7 +55,7 @@ namespace Garmerel.Server
             {
                 if (callback != null)
                 {
-                    if (status == ResponseStatus.Complete)
+                    if (status == ResponseStatus.Ready)
                     {
                         callback(respose.platformId);
                     }
@@ -98,7 +99,7 @@ namespace Garmerel.Server
             {
                 if (callback != null)
                 {
-                    if (status == ResponseStatus.Complete)
+                    if (status == ResponseStatus.Ready)
                     {
                         callback ("https://" + response._game.game.staticUrl);
                     }
@@ -149,7 +150,7 @@ namespace Garmerel.Server
             {
                 if (callback != null)
                 {
-                    if (status == ResponseStatus.Complete)
+                    if (status == ResponseStatus.Ready)
                     {
                         callback (respose.control.client.app_version);
                     }
@@ -198,7 +199,7 @@ namespace Garmerel.Server
             {
                 if (callback != null)
                 {
-                    if (status == ResponseStatus.Complete)
+                    if (status == ResponseStatus.Ready)
                     {
                         // Reports whether compensation is active. A failed request reports false,
                         // the same as "no compensation".
@@ -239,7 +240,7 @@ namespace Garmerel.Server
             {
                 if (callback != null)
                 {
-                    if (status == ResponseStatus.Complete)
+                    if (status == ResponseStatus.Ready)
                     {
                         // The drop is wrapped with the source tag "compensation.get". On failure
                         // the callback gets null, so callers must null-check before granting.

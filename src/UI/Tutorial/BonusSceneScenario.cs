@@ -50,7 +50,7 @@ namespace UI.Tutorial
                     LogStep();
                     tutorialManager.Stop();
 
-                    dialogPanel = guiManager.ShowDialogPanel(dialogIds[0], true, shouldStopClicks: false, shouldSetBackgroundPriority: false);
+                    dialogPanel = guiManager.ShowDialogPanel(dialogIds[0], true);
                     dialogPanel.OnClose += () =>
                     {
                         // Closing the follow-up dialog leaves the bonus screen as if back were

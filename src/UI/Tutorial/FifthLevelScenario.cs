@@ -37,7 +37,7 @@ namespace UI.Tutorial
 
             manager.OnOpen += () =>
             {
-                dialogPanel = levelGuiManager.ShowDialogPanel(dialogIds[0], true, shouldStopClicks: false, shouldSetBackgroundPriority: false);
+                dialogPanel = levelGuiManager.ShowDialogPanel(dialogIds[0], true);
 
                 waitEnemyCrtn = WaitEnemyCrtn();
                 levelGuiManager.StartCoroutine(waitEnemyCrtn);
@@ -48,7 +48,7 @@ namespace UI.Tutorial
                 levelGuiManager.LevelView.OnLevelWin = () =>
                 {
                     Main.Instance.player.SaveCompleteScenario("FifthLevel");
-                    dialogPanel = levelGuiManager.ShowDialogPanel(dialogIds[1], true, shouldStopClicks: false, shouldSetBackgroundPriority: false);
+                    dialogPanel = levelGuiManager.ShowDialogPanel(dialogIds[1], true);
                     // Set while the win dialog is open and cleared on close, just before the win
                     // panel is shown a frame later.
                     levelGuiManager.NeedForceCloseOpenedPanel = true;

@@ -53,7 +53,7 @@ namespace UI.Tutorial
                     {
                         // The ability panel is looked up only after the tab is opened and the
                         // dialog closed, since it is searched for in the scene at that point.
-                        var abilityPanel = FindObjectOfType<AbilityPanel>();
+                        var abilityPanel = Object.FindObjectOfType<AbilityPanel>();
                         tutorialManager = Panel.Show(guiManager, abilityPanel.ItemList[1].Btn.gameObject, false, 1f);
                         tutorialManager.ShowSelect(abilityPanel.ItemList[1].Btn.transform.position, 1f,
                             swfEffectZOrder, false, true, 180f);

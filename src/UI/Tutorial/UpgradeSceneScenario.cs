@@ -3,7 +3,6 @@ using UnityEngine;
 namespace UI.Tutorial
 {
     using ScreenWithTabAndScrollablePages;
-    using ScreenWithTabAndScrollablePages.Adjustment;
     using System.Linq;
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Database;
 using PFExtensions;
 using Garmerel.Uniswf;
 using UnityEngine;

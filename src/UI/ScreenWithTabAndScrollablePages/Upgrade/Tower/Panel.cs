@@ -16,7 +16,7 @@ namespace UI.ScreenWithTabAndScrollablePages.Upgrade.Tower
 
 		protected override List<int> GetCompleteUpgradeList()
 		{
-			return Main.Instance.player.model.GetCompleteUpgradeTowerList();
+			return Main.Instance.player.Model.GetCompleteUpgradeTowerList();
 		}
 	}
 }
