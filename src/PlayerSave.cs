@@ -66,6 +66,16 @@ public class PlayerSave
         public int count;
     }
 
+    /// <summary>
+    /// A chest in a slot: its chest id and when its unlocking started.
+    /// </summary>
+    [System.Serializable]
+    public class ChestInProgress
+    {
+        public int id;
+        public int stamp;
+    }
+
     [System.Serializable]
     public class LocationLose
     {

@@ -157,7 +157,7 @@ public class BankTargetingData
     /// platform, boughtBankTypes) is dereferenced without a check, so a missing one throws. type
     /// must also be non-null.
     /// </summary>
-    private BankTargetingData(GameServer.BankTargetingLibItem libItem)
+    private BankTargetingData(GameServer.TargetingLibItem libItem)
     {
         id = libItem.id;
         title = libItem.title;

@@ -25,9 +25,9 @@ namespace UI
         private void LoadAdsPanel()
         {
             // Takes the first coin drop only; if there is none, the ad button is left unwired.
-            foreach (var item in Main.Instance.DropLastLeveList.Where(item =>
+            foreach (var item in Main.Instance.ChestDropList.Where(item =>
                 item.ResourceType == ResourceType.Currency 
-                && item.TypeId == (int)CurrencyType.Coin))
+                && item.TypeId == (int)CurrencyTypeData.Type.Gold))
             {
                 adsDrop = item;
                 break;
@@ -161,12 +161,12 @@ namespace UI
             }
             else
             {
-                if (Main.Instance.DropLastLeveList.Count > 0)
+                if (Main.Instance.ChestDropList.Count > 0)
                 {
                     
                     // The last chest drop wins; the list is kept so the chest scene can still use
                     // it.
-                    var dropItem = Main.Instance.DropLastLeveList.LastOrDefault(item => item.ResourceType == ResourceType.Chest)
+                    var dropItem = Main.Instance.ChestDropList.LastOrDefault(item => item.ResourceType == ResourceType.Chest)
                         as ChestDropData;
                     if (dropItem != null)
                     {
@@ -177,7 +177,7 @@ namespace UI
                         ShowDropPanel();
                         // With no chest, the drop and kill results are cleared once shown, so they
                         // are not shown again.
-                        Main.Instance.DropLastLeveList.Clear();
+                        Main.Instance.ChestDropList.Clear();
                         Main.Instance.KilledLastWin = string.Empty;
                     }
                 }
@@ -217,7 +217,7 @@ namespace UI
             // the padding.
             Vector2 currenciesDropSize = currenciesDropP.GetComponent<RectTransform>().sizeDelta;
 
-            foreach (var dropItem in Main.Instance.DropLastLeveList)
+            foreach (var dropItem in Main.Instance.ChestDropList)
             {
                 // Chests get their own view, and drops without a sprite are skipped.
                 if (dropItem.ResourceType == ResourceType.Chest
@@ -279,7 +279,7 @@ namespace UI
                     {
                         levelGUI.LevelView.Hide();
                     }
-                    OnClose += Main.Instance.LoadChestScene;
+                    OnClose += () => Main.Instance.TryLoadChestScene();
                     PlayCloseAnim();
                 });
             }
