@@ -117,9 +117,10 @@ namespace UI
             }
             else
             {
+                // OpenChest applies a chest's contents itself; only a plain prize is applied here.
                 drop = new List<IResourceItem>() { this.drop };
+                Main.Instance.player.ApplyDrops(drop, 1);
             }
-            Main.Instance.player.ApplyDrops(drop, 1);
 
             if (fortuneGUI != null)
             {
