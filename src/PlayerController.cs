@@ -753,9 +753,10 @@ public class PlayerController
         var lastDateTime = PFExtension.GetUtcDateTime(Model.dailyBonus.lastStamp);
         var currentDateTime = PFExtension.GetUtcDateTime(currentTimestamp);
         var diffSec = currentDateTime.Subtract(lastDateTime).TotalDays;
-        // The day moves on when more than a day has passed since the last claim, or always while
-        // on day 1. The check is made on fractional days, so 1.5 days counts.
-        if (diffSec > 1 || Model.dailyBonus.day == 1)
+        // The day moves on once a full day has passed since the last claim, as CanGetBonus allows
+        // the claim, or always while on day 1. The check is made on fractional days, so 1.5 days
+        // counts.
+        if (diffSec >= 1 || Model.dailyBonus.day == 1)
         {
             Model.dailyBonus.day++;
             Model.dailyBonus.lastStamp = PFExtension.GetTimestamp();

@@ -199,9 +199,10 @@ namespace UI
             else
             {
                 drop = new List<IResourceItem>() { this.drop };
+                // The prize is applied right away at x1, before any animation finishes; OpenChest
+                // has already applied a chest's contents.
+                Main.Instance.player.ApplyDrops(drop, 1);
             }
-            // The prize is applied right away at x1, before any animation finishes.
-            Main.Instance.player.ApplyDrops(drop, 1);
 
             // The steps run in a chain: the wheel settles, then the imp stop animation plays, then
             // after 1 second input is unlocked and the double offer opens.
