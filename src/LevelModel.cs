@@ -82,11 +82,11 @@ public class LevelModel
     }
 
     /// <summary>
-    /// Rebuilds a model from a replay. WorkMode stays at its default (GamePlay) and pathFinder
-    /// stays null here.
+    /// Rebuilds a model from a replay, in Replay mode; pathFinder stays null here.
     /// </summary>
     public LevelModel(LevelModelReplay replay)
     {
+        WorkMode = PlayMode.Replay;
         data = LevelData.LevelDic[replay.data];
         waveList.Clear();
         foreach (var waveReplay in replay.waveList)

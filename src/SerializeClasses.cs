@@ -105,7 +105,7 @@ public class FireTraceModelReplay
 public abstract class GunnerModelReplay
 {
     public string id;
-    public GunnerModel.SpellTime[] attackTimeList;
+    public GunnerModel.SpellTime[] attackTimeList = new GunnerModel.SpellTime[0];
 
     /// <summary>
     /// Initialised so that JSON lacking these fields still deserialises to empty histories.
