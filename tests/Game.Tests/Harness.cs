@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using GameServer;
 using GameServerStandIn;
+using UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -63,6 +66,64 @@ public static class Harness
     public static void RunUntil(Func<bool> done, double seconds = 10)
     {
         Xunit.Assert.True(EngineLoop.RunUntil(done, seconds), "timed out");
+    }
+
+    /// <summary>
+    /// The fortune screen with the parts that a spin moves (Run, Stop, TimerTick), as blank
+    /// objects; it stays inactive, so its Start (which needs the scene's art) does not run.
+    /// </summary>
+    public static FortuneGuiManager FortuneScreen()
+    {
+        var go = new GameObject("FortuneScene");
+        go.SetActive(false);
+        var screen = go.AddComponent<FortuneGuiManager>();
+        var imp = go.AddComponent<FortuneImpController>();
+        Set(imp, "animList", new List<Garmerel.Uniswf.SimpleUIAnimator>());
+        var metaluga = go.AddComponent<FortuneMetalugaController>();
+        Set(metaluga, "body", Child<Transform>(go, "Metaluga").gameObject);
+        Set(screen, "fortuneWeels", go.AddComponent<FortuneWheelsController>());
+        Set(screen, "metaluga", metaluga);
+        Set(screen, "fortuneImp", imp);
+        Set(screen, "freeBtn", Child<Button>(go, "Free"));
+        Set(screen, "freeBtnImage", Child<Image>(go, "FreeImage"));
+        Set(screen, "freeBtnText", Child<Text>(go, "FreeText"));
+        Set(screen, "payBtn", Child<Button>(go, "Pay"));
+        Set(screen, "payBtnImage", Child<Image>(go, "PayImage"));
+        Set(screen, "stopBtnPulseAnim", Child<Animator>(go, "Pulse"));
+        return screen;
+    }
+
+    public static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform, false);
+        return child.GetComponent<T>() ?? child.AddComponent<T>();
+    }
+
+    public static object Get(object target, string field)
+    {
+        return Field(target, field).GetValue(target);
+    }
+
+    public static void Set(object target, string field, object value)
+    {
+        Field(target, field).SetValue(target, value);
+    }
+
+    public static object Call(object target, string method, params object[] args)
+    {
+        return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+    }
+
+    private static FieldInfo Field(object target, string name)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            if (field != null)
+                return field;
+        }
+        throw new MissingFieldException(target.GetType().Name, name);
     }
 
     private static void SetStatic(Type type, string name, object value)

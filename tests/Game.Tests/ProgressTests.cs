@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// The player's progress on the menu screens: each test replays the calls that its screen's
@@ -559,29 +560,6 @@ public class ProgressTests
     }
 
     /// <summary>
-    /// The fortune screen's component with the parts that Run, Stop and TimerTick use; it stays
-    /// inactive, so its Start (which needs the scene's art) never runs.
-    /// </summary>
-    public static FortuneGuiManager FortuneScreen()
-    {
-        var go = new GameObject("FortuneScene");
-        go.SetActive(false);
-        var screen = go.AddComponent<FortuneGuiManager>();
-        var imp = go.AddComponent<FortuneImpController>();
-        Set(imp, "animList", new List<SimpleUIAnimator>());
-        var metaluga = go.AddComponent<FortuneMetalugaController>();
-        Set(metaluga, "body", Child<Transform>(go, "Metaluga").gameObject);
-        Set(screen, "fortuneWeels", go.AddComponent<FortuneWheelsController>());
-        Set(screen, "metaluga", metaluga);
-        Set(screen, "fortuneImp", imp);
-        Set(screen, "freeBtn", Child<Button>(go, "Free"));
-        Set(screen, "freeBtnImage", Child<Image>(go, "FreeImage"));
-        Set(screen, "freeBtnText", Child<Text>(go, "FreeText"));
-        Set(screen, "stopBtnPulseAnim", Child<Animator>(go, "Pulse"));
-        return screen;
-    }
-
-    /// <summary>
     /// One tick of the screen's TimerTick: the free button is enabled once the period is over.
     /// </summary>
     public static bool FreeSpinEnabled(FortuneGuiManager screen)
@@ -637,27 +615,5 @@ public class ProgressTests
             System.Console.SetOut(console);
         }
         return text.ToString();
-    }
-
-    public static object Call(object target, string method, params object[] args)
-    {
-        return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-    }
-
-    public static object Get(object target, string field)
-    {
-        return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-    }
-
-    public static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    private static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child.GetComponent<T>() ?? child.AddComponent<T>();
     }
 }

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Harness;
 
 /// <summary>
 /// Purchases, rewarded ads, the logs, compensation, the analytics and sign-in wrappers and the
@@ -138,6 +139,7 @@ public class ServicesTests
         main.LoadFortuneScene();
         Harness.RunUntil(() => SceneManager.GetActiveScene().name == "FortuneScene");
         var screen = FortuneScreen();
+        screen.gameObject.SetActive(true);
         StandInStore.ApprovePurchases = true;
         try
         {
@@ -547,40 +549,6 @@ public class ServicesTests
         public override void UpdateView()
         {
         }
-    }
-
-    /// <summary>
-    /// The fortune screen with the parts a spin moves, as blank objects.
-    /// </summary>
-    private static FortuneGuiManager FortuneScreen()
-    {
-        var go = new GameObject("FortuneGuiManager");
-        go.SetActive(false);
-        var screen = go.AddComponent<FortuneGuiManager>();
-        var imp = Child<FortuneImpController>(go);
-        Set(imp, "animList", new List<Garmerel.Uniswf.SimpleUIAnimator>());
-        var metaluga = Child<FortuneMetalugaController>(go);
-        Set(metaluga, "body", new GameObject("Body"));
-        Set(screen, "fortuneWeels", Child<FortuneWheelsController>(go));
-        Set(screen, "metaluga", metaluga);
-        Set(screen, "fortuneImp", imp);
-        Set(screen, "payBtn", Child<UnityEngine.UI.Button>(go));
-        Set(screen, "payBtnImage", Child<UnityEngine.UI.Image>(go));
-        Set(screen, "stopBtnPulseAnim", Child<Animator>(go));
-        go.SetActive(true);
-        return screen;
-    }
-
-    private static T Child<T>(GameObject parent) where T : Component
-    {
-        var child = new GameObject(typeof(T).Name);
-        child.transform.SetParent(parent.transform, false);
-        return child.AddComponent<T>();
-    }
-
-    private static void Set(object target, string name, object value)
-    {
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
     }
 
     /// <summary>
