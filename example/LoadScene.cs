@@ -43,7 +43,13 @@ namespace Example
 
             Set(main, "logManager", Child<Log.LogManager>(mainObject, "LogManager"));
             Set(main, "debugLogger", Child<DebugLogger>(mainObject, "DebugLogger"));
-            Set(main, "sprites", Child<SpriteManager>(mainObject, "SpriteManager"));
+            var sprites = Child<SpriteManager>(mainObject, "SpriteManager");
+            // The ability icons the scene holds, as blank sprites (the art is not in the repository).
+            var icons = new List<Sprite>();
+            foreach (var icon in libraryManager.jsonContainer[0].response.modificatorIcon)
+                icons.Add(new Sprite { name = icon.title });
+            Set(sprites, "specialIcon", icons.ToArray());
+            Set(main, "sprites", sprites);
             Set(main, "prefabs", Child<PrefabManager>(mainObject, "PrefabManager"));
             Set(main, "libraryManager", libraryManager);
             Set(main, "sound", sound);
