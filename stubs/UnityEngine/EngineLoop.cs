@@ -22,7 +22,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         private static readonly List<Action> nextFrameActions = new List<Action>();
-        private static readonly List<KeyValuePair<float, Action>> timedActions = new List<KeyValuePair<float, Action>>();
+        private static readonly List<KeyValuePair<Action, float>> timedActions = new List<KeyValuePair<Action, float>>();
         private static Phase phase = Phase.Idle;
         private static bool launched;
 
@@ -195,22 +195,28 @@ namespace UnityEngine
         // Runs the action in the first frame whose game time reaches at (after the Updates).
         internal static void RunAt(float at, Action action)
         {
-            timedActions.Add(new KeyValuePair<float, Action>(at, action));
+            timedActions.Add(new KeyValuePair<Action, float>(action, at));
+        }
+
+        // Takes out the items whose time has come, in the order they were added.
+        private static List<T> TakeDue<T>(List<KeyValuePair<T, float>> pending)
+        {
+            var due = new List<T>();
+            pending.RemoveAll(pair =>
+            {
+                if (pair.Value > time)
+                {
+                    return false;
+                }
+                due.Add(pair.Key);
+                return true;
+            });
+            return due;
         }
 
         private static void RunTimedActions()
         {
-            var due = new List<Action>();
-            timedActions.RemoveAll(pair =>
-            {
-                if (pair.Key > time)
-                {
-                    return false;
-                }
-                due.Add(pair.Value);
-                return true;
-            });
-            foreach (var action in due)
+            foreach (var action in TakeDue(timedActions))
             {
                 try
                 {
@@ -337,17 +343,7 @@ namespace UnityEngine
 
         private static void ProcessDestroys()
         {
-            var due = new List<Object>();
-            pendingDestroys.RemoveAll(p =>
-            {
-                if (p.Value > time)
-                {
-                    return false;
-                }
-                due.Add(p.Key);
-                return true;
-            });
-            foreach (var obj in due)
+            foreach (var obj in TakeDue(pendingDestroys))
             {
                 DestroyNow(obj);
             }
