@@ -528,7 +528,10 @@ public class LevelView : MonoBehaviour
     {
         // Adds a short health impulse at full base HP, one second of game time before the moment
         // health would reach 0.
-        this.Model.baseHealthHistory.AppendShortImpulse(this.Model.baseHealthHistory.DeathTime(0) - LevelView.NORMAL_SPEED, Model.data.baseMaxHp);
+        float deathTime = this.Model.baseHealthHistory.DeathTime(0);
+        this.Model.baseHealthHistory.AppendShortImpulse(deathTime - LevelView.NORMAL_SPEED, Model.data.baseMaxHp);
+        // The loss moved the model's clock to the end; it goes back to the loss so play goes on.
+        this.Model.UpdateModel(deathTime);
     }
 
     public void SkipWave()

@@ -431,6 +431,12 @@ public class LevelTests
         Assert.Equal(run.Model.data.baseMaxHp, run.Model.baseHealthHistory[death - LevelView.NORMAL_SPEED + 0.1f]);
         Assert.True(run.BaseHealth > 0);
         Assert.True(run.Model.CompleteLevel > run.Time);
+
+        // With no towers the enemies still on the field reach the base again.
+        run.Won = null;
+        run.RunToEnd();
+        Assert.False(run.Won);
+        Assert.True(run.Model.CompleteLevel > death);
     }
 
     [Fact]
