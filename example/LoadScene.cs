@@ -136,7 +136,7 @@ namespace Example
             Set(animator, "animator2D", unitAnimator);
         }
 
-        private static T Child<T>(GameObject parent, string name) where T : Component
+        public static T Child<T>(GameObject parent, string name) where T : Component
         {
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
@@ -154,12 +154,12 @@ namespace Example
             throw new System.MissingFieldException(target.GetType().Name, name);
         }
 
-        private static void Set(object target, string name, object value)
+        public static void Set(object target, string name, object value)
         {
             Field(target, name).SetValue(target, value);
         }
 
-        private static object Get(object target, string name)
+        public static object Get(object target, string name)
         {
             return Field(target, name).GetValue(target);
         }

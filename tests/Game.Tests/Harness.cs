@@ -7,6 +7,7 @@ using GameServerStandIn;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.LoadScene;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -93,37 +94,9 @@ public static class Harness
         return screen;
     }
 
-    public static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform, false);
-        return child.GetComponent<T>() ?? child.AddComponent<T>();
-    }
-
-    public static object Get(object target, string field)
-    {
-        return Field(target, field).GetValue(target);
-    }
-
-    public static void Set(object target, string field, object value)
-    {
-        Field(target, field).SetValue(target, value);
-    }
-
     public static object Call(object target, string method, params object[] args)
     {
         return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-    }
-
-    private static FieldInfo Field(object target, string name)
-    {
-        for (var type = target.GetType(); type != null; type = type.BaseType)
-        {
-            var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-            if (field != null)
-                return field;
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
     }
 
     private static void SetStatic(Type type, string name, object value)

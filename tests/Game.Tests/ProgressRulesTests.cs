@@ -4,6 +4,7 @@ using System.Linq;
 using PFExtensions;
 using UnityEngine;
 using Xunit;
+using static Example.LoadScene;
 using static Harness;
 using static ProgressTests;
 

@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Example.LoadScene;
 using static Harness;
 
 /// <summary>
