@@ -590,7 +590,7 @@ public class Main : MonoBehaviour
         }
 
         string scene = sceneChainList.Last();
-        sceneChainList.Remove(scene);
+        sceneChainList.RemoveAt(sceneChainList.Count - 1);
 
         LoadScene(scene, false);
     }

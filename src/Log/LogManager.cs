@@ -237,8 +237,7 @@ namespace Log
 
 		public void ProcessUpgradeSkillSpeedUpLog(int id, int hardCount)
 		{
-			// The skill id fills the skill slot and also the main id. AddData looks that main id
-			// up in TowerTypeData.itemDic.
+			// The skill id fills the skill slot and also the main id.
 			_playerActionLog.AddData(
 				PlayerActionLog.Type.speed_up,
 				id,

@@ -154,7 +154,7 @@ namespace Log
 		/// <summary>
 		/// Which arguments are read depends on the type. Price is required for boost_buy,
 		/// boost_spend, heroes_buy and the upgrades. Drop is required for daily and achievement. Id
-		/// must be a key in TowerTypeData.itemDic for upgrade_tower and speed_up.
+		/// must be a key in TowerTypeData.itemDic for upgrade_tower and a tower's speed_up.
 		/// </summary>
 		public void AddData(Type type, int id, ResourceData price, ResourceData drop, int livesCount, string status, int duration, string window, int towerComleteUpgradeId, int skillComleteUpgradeId, int hardCount, int[] buildTower, int[] buildTowerStage, int[] waveLives, int[] readingTime)
 		{
@@ -255,8 +255,12 @@ namespace Log
 				case Type.speed_up:
 					data.tower_id = towerComleteUpgradeId;
 					data.skill_id = skillComleteUpgradeId;
-					data.tower_gen = TowerTypeData.itemDic[id].Generation;
-					data.tower_lvl = TowerTypeData.itemDic[id].Level;
+					// A skill's speed-up has no tower to look up.
+					if (skillComleteUpgradeId == 0)
+					{
+						data.tower_gen = TowerTypeData.itemDic[id].Generation;
+						data.tower_lvl = TowerTypeData.itemDic[id].Level;
+					}
 					data.hard_spend = hardCount;
 					break;
 				case Type.achievement:

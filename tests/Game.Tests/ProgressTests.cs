@@ -64,12 +64,14 @@ public class ProgressTests
         main.player.TrySaveChapterWasClikedOnChapterScene(4);
         WaitFor("MapScene");
         Assert.Contains(4, model.chapterWasClikedOnChapterSceneList);
-        main.LoadUpgradeScene();
-        WaitFor("UpgradeScene");
         main.LoadMarketScene();
         WaitFor("MarketScene");
+        main.LoadMapScene();
+        WaitFor("MapScene");
+        main.LoadUpgradeScene();
+        WaitFor("UpgradeScene");
 
-        foreach (var back in new[] { "UpgradeScene", "MapScene", "ChapterScene", "MapScene" })
+        foreach (var back in new[] { "MapScene", "MarketScene", "MapScene", "ChapterScene", "MapScene" })
         {
             main.LoadPrevScene();
             WaitFor(back);
@@ -130,7 +132,7 @@ public class ProgressTests
         player.ManualApplyCurrencyDrop(5, 150);
         player.ManualApplyCurrencyDrop(2, 100);
         player.ManualApplyFragmentDrop(4, 5);
-        player.ManualApplyFragmentDrop(45, 2);
+        player.ManualApplyFragmentDrop(49, 2);
 
         // The upgrade button (UpgradePanel): one research at a time, the price, then Unlock.
         var level2 = TowerTypeData.itemDic[101];
@@ -157,7 +159,7 @@ public class ProgressTests
         Assert.Contains(13, reached);
         Assert.DoesNotContain(14, reached);
 
-        var ability = BuffTypeData.itemDic[3];
+        var ability = BuffTypeData.itemDic[7];
         Assert.True(player.Unlock(ability));
         Assert.InRange(model.IsUpgradeProgress(PFExtension.GetTimestamp()), 599, 600);
         Assert.True(player.CompleteUnlock(ability));
@@ -165,7 +167,7 @@ public class ProgressTests
 
         model = Restart().player.Model;
         Assert.Equal(new[] { 101, 2 }, model.gradeDict[1].generationGradeList);
-        Assert.Equal(new[] { 3 }, model.abilityDict[1].generationGradeList);
+        Assert.Equal(new[] { 7 }, model.abilityDict[2].generationGradeList);
         Assert.Equal(0, model.IsUpgradeProgress(PFExtension.GetTimestamp()));
         Assert.True(model.IsAchieveComplete(AchievementData.itemDic[13]));
         Assert.Equal(1, model.achievementDic[9].currentValue);
