@@ -8,10 +8,13 @@ using Garmerel.Native.Crossplatform;
 using Garmerel.Server;
 using Newtonsoft.Json.Linq;
 using UI;
+using UI.ScreenWithTabAndScrollablePages;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
+using Bank = UI.ScreenWithTabAndScrollablePages.Bank;
 using static Example.LoadScene;
 using static Harness;
 
@@ -27,26 +30,25 @@ public class ServicesTests
     // ---- purchases ----
 
     /// <summary>
-    /// The bank chest item (a chest pack) and the boost item (bank item 7, a currency pack) buy
-    /// through the store; the pack's grant, the payment, the server save and the receipt follow.
+    /// The bank opened at the chest tab lists the chest pack, at the ruby tab the ruby pack; the
+    /// pack's item, pressed, buys it through the store; the pack's grant, the payment, the server
+    /// save and the receipt follow.
     /// </summary>
     [Theory]
-    [InlineData("chest_pack_1", GOLD, 100, 149, true)]
-    [InlineData("ruby_pack_1", RUBY, 100, 100, false)]
-    public void ABoughtBankPackGrantsWhatItHoldsCountsThePaymentAndReportsTheReceipt(string packId, int currency, int leastGain, int mostGain, bool chests)
+    [InlineData("chest_pack_1", Main.BankTabState.chest, GOLD, 100, 149, true)]
+    [InlineData("ruby_pack_1", Main.BankTabState.hard, RUBY, 100, 100, false)]
+    public void ABoughtBankPackGrantsWhatItHoldsCountsThePaymentAndReportsTheReceipt(string packId, Main.BankTabState bankTab, int currency, int leastGain, int mostGain, bool chests)
     {
         var main = Harness.StartGame();
+        var tab = OpenBank(main, bankTab);
         int before = main.player.Model.currencyDict[currency];
         StandInStore.ApprovePurchases = true;
         StandInStore.Prices[packId] = 149;
         try
         {
-            string succeeded = null;
-            bool failed = false;
-            Buy(main, packId, id => succeeded = id, () => failed = true);
+            Assert.Equal(new[] { BankTypeData.GetByPackId(packId) }, tab.ScrollItems.Keys);
+            Press(tab, packId);
 
-            Assert.Equal(packId, succeeded);
-            Assert.False(failed);
             // Chest pack 3 holds chest 1: 100 to 149 gold.
             Assert.InRange(main.player.Model.currencyDict[currency] - before, leastGain, mostGain);
             Assert.Equal(chests, main.ChestDropList.Any(item => item.ResourceType == ResourceType.Chest));
@@ -161,25 +163,32 @@ public class ServicesTests
     }
 
     /// <summary>
-    /// A purchase the store refuses, and a pack the store does not know, call onFail and grant,
-    /// count and report nothing.
+    /// A purchase the store refuses (the ruby item pressed), and a pack the store does not know
+    /// (which no bank item sells, so it is asked of the purchaser), call onFail and grant, count
+    /// and report nothing.
     /// </summary>
     [Theory]
-    [InlineData("chest_pack_1", false)]
+    [InlineData("ruby_pack_1", false)]
     [InlineData("no_such_pack", true)]
     public void ARefusedOrUnknownPurchaseCallsOnFailAndGrantsNothing(string packId, bool approve)
     {
         var main = Harness.StartGame();
-        int gold = main.player.Model.currencyDict[GOLD];
+        var tab = OpenBank(main, Main.BankTabState.hard);
+        int ruby = main.player.Model.currencyDict[RUBY];
         StandInStore.ApprovePurchases = approve;
         try
         {
             bool succeeded = false, failed = false;
-            Buy(main, packId, id => succeeded = true, () => failed = true);
+            main.purchaser.onSucces += id => succeeded = true;
+            main.purchaser.onFail += () => failed = true;
+            if (approve)
+                main.purchaser.BuyProductID(packId);
+            else
+                Press(tab, packId);
 
             Assert.True(failed);
             Assert.False(succeeded);
-            Assert.Equal(gold, main.player.Model.currencyDict[GOLD]);
+            Assert.Equal(ruby, main.player.Model.currencyDict[RUBY]);
             Assert.Empty(main.ChestDropList);
             Assert.Equal(0, main.paymentCount);
             main.LogManager.SendToServer();
@@ -553,27 +562,55 @@ public class ServicesTests
     }
 
     /// <summary>
-    /// The bank chest item's and the boost item's click: result handlers, then the purchase.
+    /// The bank scene opened at the tab, with its screen as the scene holds it: the gold, ruby and
+    /// chest tabs (in Main.BankTabState order) and their items' prefabs, their parts blank objects.
+    /// Gives the tab the screen shows.
     /// </summary>
-    private static void Buy(Main main, string packId, Action<string> onSuccess, Action onFail)
+    private static BaseTab OpenBank(Main main, Main.BankTabState bankTab)
     {
-        Action<string> succeeded = null;
-        Action failed = null;
-        succeeded = id =>
-        {
-            main.purchaser.onSucces -= succeeded;
-            main.purchaser.onFail -= failed;
-            onSuccess(id);
-        };
-        failed = () =>
-        {
-            main.purchaser.onSucces -= succeeded;
-            main.purchaser.onFail -= failed;
-            onFail();
-        };
-        main.purchaser.onSucces += succeeded;
-        main.purchaser.onFail += failed;
-        main.purchaser.BuyProductID(packId);
+        main.LoadBankScene(bankTab);
+        Harness.RunUntil(() => main.IsOnBankScene);
+        var screen = new GameObject("BankGUIManager");
+        screen.SetActive(false);
+        var manager = screen.AddComponent<BaseTabManager>();
+        Set(manager, "openAnimator", screen.AddComponent<Animator>());
+        Set(BankTab<Bank.Currency.Tab, Bank.Currency.Item>(manager, "Gold"), "currencyId", GOLD);
+        Set(BankTab<Bank.Currency.Tab, Bank.Currency.Item>(manager, "Ruby"), "currencyId", RUBY);
+        var chest = BankTab<Bank.Chest.Tab, Bank.Chest.Item>(manager, "Chest");
+        Set(chest, "chestOpenEffect", Child<Transform>(chest.gameObject, "ChestOpenEffect").gameObject);
+        screen.SetActive(true);
+        Harness.RunUntil(() => manager.SelectedTab != null);
+        return manager.SelectedTab;
+    }
+
+    private static TTab BankTab<TTab, TItem>(BaseTabManager manager, string name) where TTab : BaseTab where TItem : BaseItem
+    {
+        var tab = Child<TTab>(manager.gameObject, name + "Tab");
+        Set(tab, "button", Child<Button>(tab.gameObject, "Button"));
+        Set(tab, "content", Child<Transform>(tab.gameObject, "Content").gameObject);
+        Set(tab, "itemGrid", Child<Transform>(tab.gameObject, "Grid"));
+        Set(tab, "itemPath", "GUI/Bank" + name + "Item");
+        var item = Resources.CreatePrefab("GUI/Bank" + name + "Item").AddComponent<TItem>();
+        Set(item, "icon", Child<Image>(item.gameObject, "Icon"));
+        Set(item, "button", Child<Button>(item.gameObject, "Button"));
+        Set(item, "priceCount", Child<Text>(item.gameObject, "Price"));
+        Set(item, "description", Child<Text>(item.gameObject, "Description"));
+        var title = Child<PanelHeader>(item.gameObject, "Title");
+        Set(title, "oneLineView", Child<Transform>(title.gameObject, "OneLine").gameObject);
+        Set(title, "twoLineView", Child<Transform>(title.gameObject, "TwoLines").gameObject);
+        Set(title, "oneLineText", Child<Text>(title.gameObject, "OneLineText"));
+        Set(title, "twoLineText", Child<Text>(title.gameObject, "TwoLinesText"));
+        Set(item, "title", title);
+        manager.tabList.Add(tab);
+        return tab;
+    }
+
+    /// <summary>
+    /// Presses the button of the tab's item for the pack.
+    /// </summary>
+    private static void Press(BaseTab tab, string packId)
+    {
+        ((Button)Get(tab.ScrollItems[BankTypeData.GetByPackId(packId)], "button")).onClick.Invoke();
     }
 
     private static bool CompensationActive()
