@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,6 +26,18 @@ public class StartTests
         Assert.Equal(id, SharedPrefs.UniqueId);
         Assert.Single(Newtonsoft.Json.Linq.JObject.Parse(Harness.Server.Kept())["registrations"]);
         Assert.Equal(Harness.Library(lang.ToString()).response.locale.loading, LocaleData.instance.loading);
+    }
+
+    [Fact]
+    public void TheStartFetchesAndCachesTheFirstLocationsBundle()
+    {
+        // A new process has no bundle loaded yet.
+        ((IDictionary)typeof(DLCManager).GetField("assetBundleRefs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+
+        Harness.StartGame();
+
+        Assert.True(Caching.IsVersionCached(Main.staticUrl + LocationData.IconDic[1].BundleLink, 1));
+        Assert.True(DLCManager.HasSprite("heroe_01.png"));
     }
 
     [Fact]
