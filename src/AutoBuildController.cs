@@ -79,17 +79,18 @@ public class AutoBuildController
             }
         }
 
+        var cell = _controller.Model.cellList[_buildOrder.towerList[_currentIndex].cell];
+        var tower = cell[time];
         // Without enough resources the step waits, and the same entry is tried again on the next
-        // call.
-        if (!_controller.Model.inventory.HasPrice(time, _currentTowerType.price[0].ResourceList))
+        // call: an empty cell waits for the recorded type's first stage, an occupied one for its
+        // tower's next stage.
+        var price = tower == null ? _currentTowerType.price[0] : tower.data.price[tower.stageNum];
+        if (!_controller.Model.inventory.HasPrice(time, price.ResourceList))
         {
             return false;
         }
 
-        var cell = _controller.Model.cellList[_buildOrder.towerList[_currentIndex].cell];
-        var tower = cell[time];
-        // An empty cell gets a new tower of the recorded type; an occupied one is upgraded, with
-        // its price still checked against the recorded type.
+        // An empty cell gets a new tower of the recorded type; an occupied one is upgraded.
         if (tower == null)
         {
             _controller.SpawnTower(time, cell, _currentTowerType.Id);

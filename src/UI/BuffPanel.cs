@@ -47,8 +47,13 @@ namespace UI
             itemList.Clear();
 
             var model = Main.Instance.player.Model;
+            var available = levelView.Model.data.availableBuffList;
             foreach (var data in BuffTypeData.itemDic.Values)
             {
+                // The level lists the boosts it allows, each ability by its first grade.
+                if (!available.Any(buff => buff.id == data.FirstGradeId))
+                    continue;
+
                 if (data.IsAbility)
                 {
                     if (IsOwnedAbilityGrade(model, data))

@@ -314,6 +314,11 @@ namespace UnityEngine
                     co.Finish();
                     return;
                 }
+                // The step may have deactivated or destroyed the owner, which finished the coroutine.
+                if (co.done)
+                {
+                    return;
+                }
                 if (!moved)
                 {
                     co.stack.Pop();
