@@ -107,7 +107,7 @@ namespace Example
         /// The screens' animator: the Open and Close clips end with the events that tell the
         /// screen its animation finished.
         /// </summary>
-        private static Animator OpenCloseAnimator(GameObject screen)
+        public static Animator OpenCloseAnimator(GameObject screen)
         {
             var controller = new RuntimeAnimatorController();
             controller.states["Open"] = Clip("OnOpenAnimFinish");

@@ -530,8 +530,10 @@ public class LevelView : MonoBehaviour
         // health would reach 0.
         float deathTime = this.Model.baseHealthHistory.DeathTime(0);
         this.Model.baseHealthHistory.AppendShortImpulse(deathTime - LevelView.NORMAL_SPEED, Model.data.baseMaxHp);
-        // The loss moved the model's clock to the end; it goes back to the loss so play goes on.
+        // The loss moved the model's clock to the end; it goes back to the loss so play goes on,
+        // and the level is no longer finished, so the last-chance panel can close.
         this.Model.UpdateModel(deathTime);
+        IsLevelFinished = false;
     }
 
     public void SkipWave()

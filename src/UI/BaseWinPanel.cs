@@ -45,7 +45,8 @@ namespace UI
         /// </summary>
         protected void ShowDropPanel(List<IResourceItem> dropList, RectTransform dropParent)
         {
-            HorizontalLayoutGroup parentLayoutGroup = dropParent.GetComponentInChildren<HorizontalLayoutGroup>();
+            // The row is still hidden here (Load hides every row), so its inactive group is asked for.
+            HorizontalLayoutGroup parentLayoutGroup = dropParent.GetComponentInChildren<HorizontalLayoutGroup>(true);
             Vector2 size = parentLayoutGroup.GetComponent<RectTransform>().sizeDelta;
             foreach (IResourceItem item in dropList)
             {

@@ -94,6 +94,59 @@ public static class Harness
         return screen;
     }
 
+    /// <summary>
+    /// Fills each serialized field of the component that is still empty as a scene holds its
+    /// parts: a widget or a part of the game's own is a blank object on a child of its own (panels
+    /// hide a widget by its parent; a button has its image), a [Serializable] part is filled field
+    /// by field, a list is empty.
+    /// </summary>
+    public static T Blank<T>(T component) where T : Component
+    {
+        Fill(component, component.gameObject);
+        return component;
+    }
+
+    private static void Fill(object target, GameObject owner)
+    {
+        for (var type = target.GetType(); type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+        {
+            foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (field.IsPublic || field.IsDefined(typeof(SerializeField)))
+                    field.SetValue(target, Part(field.FieldType, field.GetValue(target), field.Name, owner));
+            }
+        }
+    }
+
+    private static object Part(Type type, object value, string name, GameObject owner)
+    {
+        bool own = type.Assembly == typeof(Main).Assembly;
+        bool nested = own && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type);
+        if (value != null && !nested || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && !nested)
+            return value ?? (type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null);
+
+        var part = new GameObject(name);
+        part.transform.SetParent(owner.transform, false);
+        if (nested)
+        {
+            value = value ?? Activator.CreateInstance(type);
+            Fill(value, part);
+            return value;
+        }
+        if (type == typeof(GameObject))
+            return part;
+        if (typeof(Transform).IsAssignableFrom(type))
+            return part.transform;
+        var widget = new GameObject(name);
+        widget.transform.SetParent(part.transform, false);
+        var component = widget.AddComponent(type);
+        if (component is Selectable)
+            widget.AddComponent<Image>();
+        if (own)
+            Fill(component, widget);
+        return component;
+    }
+
     public static object Call(object target, string method, params object[] args)
     {
         return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);

@@ -7,19 +7,23 @@ using Garmerel.Native.Crossplatform;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UI;
+using UnityEngine.UI;
 using Xunit;
+using static Example.LoadScene;
+using static Harness;
 
 /// <summary>
-/// A level as LevelView plays it, without its layers and screens (their prefabs are not in the
-/// repository): Start builds the model and the controller as LevelView.Start does, Frame moves the
-/// time and checks the end as LevelView.Update does, and the screens' calls go to the real
-/// LevelView.
+/// A level as LevelView plays it, with its screen (LevelGUIManager) as the scene holds it.
+/// LevelView.Start's and Update's calls are made here (Start, Frame), since the level's drawn
+/// layers need prefabs that are not in the repository; the screen's buttons are pressed for real.
 /// </summary>
 sealed class LevelRun
 {
     const BindingFlags Hidden = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
     public readonly LevelView View;
+    public readonly LevelGUIManager Screen;
     public readonly List<int> Achieved = new List<int>();
     public bool? Won;
 
@@ -48,9 +52,7 @@ sealed class LevelRun
     {
         EngineLoop.Frame();
         Assert.Equal("LevelScene", SceneManager.GetActiveScene().name);
-        var holder = new GameObject("Level");
-        holder.SetActive(false);
-        var run = new LevelRun(holder.AddComponent<LevelView>());
+        var run = new LevelRun(LevelScene());
         var main = Main.Instance;
         if (main.LevelMode == LevelModel.PlayMode.Replay)
         {
@@ -76,21 +78,75 @@ sealed class LevelRun
             run.Set("Controller", new LevelController(run.View.Model));
             run.Controller.Start(main.LevelMode == LevelModel.PlayMode.Bot);
         }
+        run.Call("UpdateLevelView");
         run.View.UpdateMoneyView();
         run.Call("UpdateWaveView");
         run.Call("UpdateStatsView", run.Time);
         main.TrySendRegLog();
         main.player.AddEnemyAvailable(run.Model.data);
         main.LogManager.ProcessLevelStartLog(run.Model.data.id);
+        Harness.RunUntil(() => run.Screen.IsOpened);
         return run;
     }
 
-    LevelRun(LevelView view)
+    LevelRun(LevelGUIManager screen)
     {
-        View = view;
+        Screen = screen;
+        View = screen.LevelView;
         View.OnCompleteAchievement += Achieved.Add;
         View.OnLevelWin += () => Won = true;
         View.OnLevelLose += (waves, enemies) => Won = false;
+    }
+
+    /// <summary>
+    /// The level (LevelView with the layers that the screen uses) and its screen, with the prefabs
+    /// of the panels that it opens; every part is a blank object. Gives the screen, which opens on
+    /// the next frames.
+    /// </summary>
+    static LevelGUIManager LevelScene()
+    {
+        var level = new GameObject("Level");
+        Child<TowerLayerView>(level, "TowerLayer");
+        Child<HeroLayerView>(level, "HeroLayer");
+        Blank(Child<CameraLayerView>(level, "CameraLayer"));
+        new GameObject("DefaultLayer").transform.SetParent(level.transform, false);
+        var view = level.AddComponent<LevelView>();
+        view.enabled = false;
+        Resources.CreatePrefab("TowerArea").AddComponent<Animator>();
+        Blank(Resources.CreatePrefab("GUI/LastChancePanel").AddComponent<LastChancePanel>());
+        var lose = Resources.CreatePrefab("GUI/LoseLevelPanel").AddComponent<LoseLevelPanel>();
+        Example.LoadScene.Set(lose, "withButtonView", Child<Text>(lose.gameObject, "WithButtonView").gameObject);
+        Example.LoadScene.Set(lose, "onlyTextView", Child<Text>(lose.gameObject, "OnlyTextView").gameObject);
+        Blank(lose);
+        var win = Resources.CreatePrefab("GUI/LevelWinPanel").AddComponent<LevelWinPanel>();
+        var drops = Child<RectTransform>(win.gameObject, "Drops");
+        Child<HorizontalLayoutGroup>(drops.gameObject, "Group");
+        Example.LoadScene.Set(win, "dropParentList", new List<RectTransform> { drops });
+        Blank(win);
+        var dialog = Resources.CreatePrefab("GUI/DialogPanel");
+        var clips = OpenCloseAnimator(dialog).runtimeAnimatorController.states;
+        foreach (var side in new[] { "Left", "Right" })
+        {
+            clips[side + "Open"] = clips["Open"];
+            clips[side + "Close"] = clips["Close"];
+        }
+        Blank(dialog.AddComponent<DialogPanel>());
+        Resources.CreatePrefab("GUI/DialogSkipBtn").AddComponent<Button>();
+        foreach (var drop in new[] { "GUI/LevelCurrencyDropItem", "GUI/LevelFragmentDropItem" })
+            Blank(Resources.CreatePrefab(drop).AddComponent<LevelDropItem>()).gameObject.AddComponent<LayoutElement>();
+
+        var screen = new GameObject("LevelGUIManager");
+        screen.SetActive(false);
+        var manager = screen.AddComponent<LevelGUIManager>();
+        Example.LoadScene.Set(manager, "levelView", view);
+        Example.LoadScene.Set(manager, "openAnimator", OpenCloseAnimator(screen));
+        Example.LoadScene.Set(manager, "panelCurtain", Child<Button>(screen, "Curtain").gameObject);
+        var notification = Blank(Child<NotificationPanel>(screen, "Notification"));
+        Example.LoadScene.Set(notification.notification, "iconBgSpriteList", new List<Sprite> { new Sprite(), new Sprite(), new Sprite() });
+        Example.LoadScene.Set(manager, "notificationPanel", notification);
+        Blank(manager);
+        screen.SetActive(true);
+        return manager;
     }
 
     /// <summary>
@@ -106,9 +162,23 @@ sealed class LevelRun
         Call("CheckNewWaveGenerated");
     }
 
+    /// <summary>
+    /// Runs frames until done, reading each dialog that the screen shows to its end.
+    /// </summary>
     public void RunUntil(Func<bool> done, float seconds = 300)
     {
-        for (float t = 0; t < seconds && !done(); t += 0.1f) Frame();
+        for (float t = 0; t < seconds && !done(); t += 0.1f)
+        {
+            Frame();
+            var dialog = UnityEngine.Object.FindObjectOfType<DialogPanel>();
+            while (dialog != null)
+            {
+                Harness.RunUntil(() => !Screen.IteractionLocked);
+                int phrase = (int)Get(dialog, "currentPhraseIndex");
+                ((Button)Get(dialog, "nextBtn")).onClick.Invoke();
+                Harness.RunUntil(() => dialog == null || (int)Get(dialog, "currentPhraseIndex") > phrase && !Screen.IteractionLocked);
+            }
+        }
         Assert.True(done(), "the level did not get there");
     }
 
@@ -123,39 +193,68 @@ sealed class LevelRun
     }
 
     /// <summary>
-    /// The confirm-build panel's yes button on an empty cell.
+    /// The build panel's tower on an empty cell, then the confirm-build panel's yes.
     /// </summary>
     public TowerModel Build(CellModel cell, int towerId)
     {
-        View.PauseGame();
-        var tower = Controller.SpawnTower(Time, cell, towerId);
-        View.AchieveByGroup(4);
-        if (View.Speed <= 0) View.Speed = 10;
-        View.UnPauseGame();
-        return tower;
+        Screen.ConfirmBuildPanel.Load(CellView(cell), Screen, TowerTypeData.itemDic[towerId], 1, true);
+        return Press(Screen.ConfirmBuildPanel.YesBtn, cell);
     }
 
     /// <summary>
-    /// The confirm-build panel's upgrade button on a built cell.
+    /// The confirm-build panel's upgrade on a built cell.
     /// </summary>
     public TowerModel Upgrade(CellModel cell)
     {
-        View.PauseGame();
-        var tower = Controller.UpgradeTower(Time, cell);
-        View.UnPauseGame();
-        return tower;
+        LoadTowerMenu(cell);
+        return Press(Screen.ConfirmBuildPanel.UpgradeBtn, cell);
     }
 
     /// <summary>
     /// The confirm-build panel's sell, then yes.
     /// </summary>
-    public TowerModel Sell(CellModel cell)
+    public void Sell(CellModel cell)
     {
-        View.PauseGame();
-        var tower = Controller.RemoveTower(Time, cell);
-        View.AchieveByGroup(24);
-        View.UnPauseGame();
-        return tower;
+        LoadTowerMenu(cell);
+        Screen.ConfirmBuildPanel.SellBtn.onClick.Invoke();
+        Press(Screen.ConfirmBuildPanel.YesBtn, cell);
+    }
+
+    /// <summary>
+    /// The menu that LevelGUIManager opens on a built cell.
+    /// </summary>
+    void LoadTowerMenu(CellModel cell)
+    {
+        var tower = cell[Time];
+        Screen.ConfirmBuildPanel.Load(CellView(cell), Screen, tower.data, tower.stageNum);
+    }
+
+    /// <summary>
+    /// Presses the button if it is shown and enabled (else taps the cell again, which closes the
+    /// panel) and runs frames until the panel has closed; gives the tower that the press put on
+    /// the cell, or null.
+    /// </summary>
+    TowerModel Press(Button button, CellModel cell)
+    {
+        var before = cell[Time];
+        if (button.isActiveAndEnabled)
+            button.onClick.Invoke();
+        else
+            Screen.HideTowerBuildPanel();
+        Harness.RunUntil(() => !Screen.ConfirmBuildPanel.gameObject.activeSelf);
+        var after = cell[Time];
+        return after != before ? after : null;
+    }
+
+    /// <summary>
+    /// The cell's view, as the cell layer makes it.
+    /// </summary>
+    CellView CellView(CellModel cell)
+    {
+        var view = new GameObject("Cell").AddComponent<CellView>();
+        view.levelView = View;
+        view.model = cell;
+        return view;
     }
 
     public void Set(string name, object value)
@@ -183,7 +282,10 @@ public class LevelTests
         [41] = new[] { (6, 4, 1), (10, 4, 401), (10, 7, 3), (14, 7, 5) },
     };
 
-    internal static LevelRun Defend(int levelId, int heroId = 1)
+    /// <summary>
+    /// With upgrades, the first towers then go up a stage each as the money allows.
+    /// </summary>
+    internal static LevelRun Defend(int levelId, int heroId = 1, int upgrades = 0)
     {
         var run = LevelRun.Play(levelId, heroId);
         var towers = Defence[levelId];
@@ -195,6 +297,11 @@ public class LevelTests
         {
             run.RunUntil(() => run.Money >= TowerTypeData.itemDic[tower].price[0].Silver);
             Assert.NotNull(run.Build(run.Cell(x, y), tower));
+        }
+        foreach (var (x, y, tower) in towers.Take(upgrades))
+        {
+            run.RunUntil(() => run.Money >= TowerTypeData.itemDic[tower].price[1].Silver);
+            Assert.NotNull(run.Upgrade(run.Cell(x, y)));
         }
         run.RunToEnd();
         return run;
@@ -256,7 +363,7 @@ public class LevelTests
         Assert.Null(run.Build(run.Cell(3, 4), 5));
         Assert.Equal(160 - 100, run.Money);
         run.Frame(1);
-        Assert.NotNull(run.Sell(cell));
+        run.Sell(cell);
         Assert.Null(cell[run.Time]);
         Assert.Equal(60 + 30 + 50, run.Money);
         Assert.NotNull(run.Build(run.Cell(3, 4), 5));
@@ -306,10 +413,12 @@ public class LevelTests
         Assert.True(run.Controller.ApplyBuff(run.Time, rock, point));
         run.View.AchieveUseBuff(rock.id);
         player.Decrease(rock);
+        // The level's boost bar holds the boosts that the level lists; the offering's button
+        // applies it at once.
+        var bar = run.Screen.BuffPanel.ItemList;
+        Assert.Equal(new[] { 10, 12 }, bar.Where(item => !item.data.IsAbility).Select(item => item.data.id).OrderBy(id => id));
         int money = run.Money;
-        player.Decrease(offering);
-        run.Controller.ApplyBuff(run.Time, offering, Vector3.zero);
-        run.View.AchieveUseBuff(offering.id);
+        bar.Single(item => item.data == offering).Button.onClick.Invoke();
         run.Frame();
 
         Assert.Equal(0, player.Model.GetCurrentCount(rock));
@@ -406,7 +515,7 @@ public class LevelTests
     }
 
     [Fact]
-    public void TheLastChanceBoughtAfterALossRestoresTheBaseAndTheLevelGoesOn()
+    public void TheFirstLossOffersTheLastChanceWhichForItsPriceRestoresTheBaseAndTheLevelGoesOn()
     {
         var player = Harness.StartGame().player;
         var run = LevelRun.Play(32);
@@ -415,15 +524,16 @@ public class LevelTests
         run.RunToEnd();
         Assert.False(run.Won);
         float death = run.Model.CompleteLevel;
-        var price = ControlData.instance.lastChancePrice.ResourceList;
 
-        player.TryResetLastChance();
-        Assert.False(player.Model.HasPrice(price));
+        // LevelGUIManager's offer on the first loss: its buy button, without the price, then with it.
+        var offer = UnityEngine.Object.FindObjectOfType<LastChancePanel>();
+        Harness.RunUntil(() => !run.Screen.IteractionLocked);
+        var buy = (Button)Get(offer, "buyBtn");
+        buy.onClick.Invoke();
+        Assert.True(run.View.IsLevelFinished);
         player.ManualApplyCurrencyDrop(2, 10);
-        Assert.True(player.Model.HasPrice(price));
-        player.SubstractPrice(price);
-        run.View.SaveLife();
-        run.View.IsLevelFinished = false;
+        buy.onClick.Invoke();
+        Harness.RunUntil(() => offer == null);
         run.Frame();
 
         Assert.Equal(0, player.Model.currencyDict[2]);
@@ -432,11 +542,12 @@ public class LevelTests
         Assert.True(run.BaseHealth > 0);
         Assert.True(run.Model.CompleteLevel > run.Time);
 
-        // With no towers the enemies still on the field reach the base again.
+        // With no towers the enemies still on the field reach the base again: the lose panel.
         run.Won = null;
         run.RunToEnd();
         Assert.False(run.Won);
         Assert.True(run.Model.CompleteLevel > death);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoseLevelPanel>());
     }
 
     [Fact]
@@ -463,15 +574,15 @@ public class LevelTests
     public void APlayedLevelIsSavedAsAReplayThatPlaysBackAndThatTheBotBuildsFrom()
     {
         var main = Harness.StartGame();
-        var played = Defend(35);
+        var played = Defend(41, upgrades: 2);
         bool hadFolder = Directory.Exists(ReplayManager.DirectoryPath);
-        ReplayManager.SaveReplay("35", played.Model);
+        ReplayManager.SaveReplay("41", played.Model);
         try
         {
-            Assert.True(ReplayManager.IsReplayExist(35));
+            Assert.True(ReplayManager.IsReplayExist(41));
             string progress = JsonUtility.ToJson(main.player.Model.currentData);
 
-            main.LoadReplayScene(35, "35");
+            main.LoadReplayScene(41, "41");
             var replay = LevelRun.Start();
             replay.View.Speed = LevelView.FAST_SPEED;
             replay.View.UnPauseGame();
@@ -482,18 +593,18 @@ public class LevelTests
             Assert.Equal(played.Model.KilledCount, replay.Model.KilledCount);
             Assert.Equal(progress, JsonUtility.ToJson(main.player.Model.currentData));
 
-            var bot = LevelRun.Play(35, 1, LevelModel.PlayMode.Bot);
+            var bot = LevelRun.Play(41, 1, LevelModel.PlayMode.Bot);
             bot.View.SkipWave();
             bot.View.Speed = LevelView.FAST_SPEED;
             bot.RunToEnd();
 
-            Assert.Equal(played.Model.towerList.Select(t => (t.cell.x, t.cell.y, t.data.Id)), bot.Model.towerList.Select(t => (t.cell.x, t.cell.y, t.data.Id)));
+            Assert.Equal(played.Model.towerList.Select(t => (t.cell.x, t.cell.y, t.data.Id, t.stageNum)), bot.Model.towerList.Select(t => (t.cell.x, t.cell.y, t.data.Id, t.stageNum)));
             Assert.True(bot.Won);
             Assert.Equal(progress, JsonUtility.ToJson(main.player.Model.currentData));
         }
         finally
         {
-            File.Delete(ReplayManager.DirectoryPath + "35.txt");
+            File.Delete(ReplayManager.DirectoryPath + "41.txt");
             if (!hadFolder) Directory.Delete(ReplayManager.DirectoryPath);
         }
     }
