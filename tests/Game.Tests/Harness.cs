@@ -54,6 +54,7 @@ public static class Harness
         SetStatic(typeof(Garmerel.Native.Crossplatform.SharedPrefs), "_uniqueId", string.Empty);
         SetStatic(typeof(Garmerel.Native.Crossplatform.SharedPrefs), "isInvoked", false);
         SetStatic(typeof(Garmerel.Native.Crossplatform.DeviceInfo), "_prevTimestamp", 0);
+        ((System.Collections.IDictionary)typeof(DLCManager).GetField("assetBundleRefs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
     }
 
     public static JSONContainer Library(string lang)
@@ -91,6 +92,20 @@ public static class Harness
         Set(screen, "payBtn", Child<Button>(go, "Pay"));
         Set(screen, "payBtnImage", Child<Image>(go, "PayImage"));
         Set(screen, "stopBtnPulseAnim", Child<Animator>(go, "Pulse"));
+        return screen;
+    }
+
+    /// <summary>
+    /// A screen as its scene holds it, not yet woken: its open and close animation and its
+    /// curtain. Fill its other parts (Blank), then activate it.
+    /// </summary>
+    public static T Screen<T>(string name) where T : BaseGUIManager
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var screen = go.AddComponent<T>();
+        Set(screen, "openAnimator", OpenCloseAnimator(go));
+        Set(screen, "panelCurtain", Child<Button>(go, "Curtain").gameObject);
         return screen;
     }
 

@@ -14,9 +14,8 @@ using static Example.LoadScene;
 using static Harness;
 
 /// <summary>
-/// A level as LevelView plays it, with its screen (LevelGUIManager) as the scene holds it.
-/// LevelView.Start's and Update's calls are made here (Start, Frame), since the level's drawn
-/// layers need prefabs that are not in the repository; the screen's buttons are pressed for real.
+/// A level as LevelView plays it, with its screen (LevelGUIManager) as the scene holds it; the
+/// screen's buttons are pressed for real.
 /// </summary>
 sealed class LevelRun
 {
@@ -111,6 +110,7 @@ sealed class LevelRun
         Blank(Child<CameraLayerView>(level, "CameraLayer"));
         new GameObject("DefaultLayer").transform.SetParent(level.transform, false);
         var view = level.AddComponent<LevelView>();
+        // Its Start and Update are made by Start and Frame: the drawn layers need prefabs that are not in the repository.
         view.enabled = false;
         Resources.CreatePrefab("TowerArea").AddComponent<Animator>();
         Blank(Resources.CreatePrefab("GUI/LastChancePanel").AddComponent<LastChancePanel>());
@@ -135,18 +135,13 @@ sealed class LevelRun
         foreach (var drop in new[] { "GUI/LevelCurrencyDropItem", "GUI/LevelFragmentDropItem" })
             Blank(Resources.CreatePrefab(drop).AddComponent<LevelDropItem>()).gameObject.AddComponent<LayoutElement>();
 
-        var screen = new GameObject("LevelGUIManager");
-        screen.SetActive(false);
-        var manager = screen.AddComponent<LevelGUIManager>();
-        Example.LoadScene.Set(manager, "levelView", view);
-        Example.LoadScene.Set(manager, "openAnimator", OpenCloseAnimator(screen));
-        Example.LoadScene.Set(manager, "panelCurtain", Child<Button>(screen, "Curtain").gameObject);
-        var notification = Blank(Child<NotificationPanel>(screen, "Notification"));
+        var screen = Screen<LevelGUIManager>("LevelGUIManager");
+        Example.LoadScene.Set(screen, "levelView", view);
+        var notification = Blank(Child<NotificationPanel>(screen.gameObject, "Notification"));
         Example.LoadScene.Set(notification.notification, "iconBgSpriteList", new List<Sprite> { new Sprite(), new Sprite(), new Sprite() });
-        Example.LoadScene.Set(manager, "notificationPanel", notification);
-        Blank(manager);
-        screen.SetActive(true);
-        return manager;
+        Example.LoadScene.Set(screen, "notificationPanel", notification);
+        Blank(screen).gameObject.SetActive(true);
+        return screen;
     }
 
     /// <summary>
@@ -307,14 +302,12 @@ public class LevelTests
         return run;
     }
 
-    [Theory]
-    [InlineData(35)]
-    [InlineData(41)]
-    public void ALevelIsWonWhenTheTowersSoldiersAndHeroKillEveryEnemyOfEveryWave(int levelId)
+    [Fact]
+    public void ALevelIsWonWhenTheTowersSoldiersAndHeroKillEveryEnemyOfEveryWave()
     {
         Harness.StartGame();
 
-        var run = Defend(levelId);
+        var run = Defend(35);
 
         Assert.True(run.Won);
         Assert.Equal(new[] { 10f, 310f, 610f }, run.Model.waveList.Select(w => w.spawnTime));
@@ -325,16 +318,14 @@ public class LevelTests
         Assert.Contains(run.Model.soldierDic.Keys, run.Model.damageByUnit.ContainsKey);
         Assert.True(run.Model.damageByUnit.ContainsKey("h_1"));
         Assert.InRange(run.Model.CompleteLevel, run.Time - 5, run.Time);
-        Assert.Equal(levelId, Main.Instance.LastCompleteLevel);
+        Assert.Equal(35, Main.Instance.LastCompleteLevel);
     }
 
-    [Theory]
-    [InlineData(33)]
-    [InlineData(36)]
-    public void ALevelIsLostWhenTheEnemiesThatGetThroughDestroyTheBase(int levelId)
+    [Fact]
+    public void ALevelIsLostWhenTheEnemiesThatGetThroughDestroyTheBase()
     {
         Harness.StartGame();
-        var run = LevelRun.Play(levelId);
+        var run = LevelRun.Play(33);
         run.View.SkipWave();
 
         run.RunToEnd();

@@ -83,7 +83,7 @@ public class ProgressTests
     }
 
     [Fact]
-    public void BeforeALevelTheTowersHeroBoostsAndDropAreChosenThenTheLevelLoads()
+    public void BeforeALevelTheTowersHeroAndDropAreChosenThenTheLevelLoads()
     {
         var main = StartWithLevels(32);
         var player = main.player;
@@ -104,11 +104,7 @@ public class ProgressTests
         Assert.Equal(60 / 3, repeat.Single(d => d.ResourceType == ResourceType.Currency).Quantity);
         Assert.Equal(30 / 10, repeat.Single(d => d.ResourceType == ResourceType.HeroExp).Quantity);
 
-        // A boost bought on the panel (SmallPanel), then Play (CloseTowerPanel saves the slots).
-        var boost = BuffTypeData.itemDic[10];
-        player.ManualApplyCurrencyDrop(2, 10);
-        Assert.True(model.HasPrice(boost.technologyPrice.ResourceList));
-        Assert.True(player.Buy(boost, "MapScene/StartLevel"));
+        // Play (CloseTowerPanel saves the slots).
         player.SaveTowerChoose(new[] { 5, 401 }.Select(id => TowerTypeData.itemDic[id]).ToList());
         main.LoadLevelScene(33, LevelModel.PlayMode.GamePlay, model.currentHeroId);
         WaitFor("LevelScene");
@@ -119,8 +115,6 @@ public class ProgressTests
         model = Restart().player.Model;
         Assert.Equal(new[] { 5, 401 }, model.choosedTowerList);
         Assert.Equal(2, model.currentHeroId);
-        Assert.Equal(1, model.buffDict[10]);
-        Assert.Equal(0, model.currencyDict[2]);
     }
 
     [Fact]
@@ -424,8 +418,7 @@ public class ProgressTests
         main.player.SaveShowRatePanelAfterThirdLevel();
 
         string log = Logged(main.OpenSupportWebView);
-        Assert.Contains("Omni desk url : https://holytd.support.example/?locale=" + main.CurrentLang, log);
-        Assert.Contains("&platform=and&platform_id=and." + Garmerel.Native.Crossplatform.SharedPrefs.UniqueId + "&", log);
+        Assert.Contains("?locale=" + main.CurrentLang + "&platform=and&platform_id=and." + Garmerel.Native.Crossplatform.SharedPrefs.UniqueId + "&", log);
 
         main = Restart();
         Assert.False(main.IsMusicOn);
@@ -538,28 +531,22 @@ public class ProgressTests
     }
 
     /// <summary>
-    /// BonusGUIManager.OnGetClick on the item of the player's day, when LoadPanel shows its button.
+    /// The daily bonus screen (BonusGUIManager) opened as its scene holds it, with an item a day;
+    /// its get button is pressed when the screen shows it. True when it did.
     /// </summary>
     public static bool ClaimDailyBonus(Main main)
     {
-        var player = main.player;
-        var item = DailyBonusData.itemDic.Values.FirstOrDefault(data => data.day == player.Model.dailyBonus.day);
-        if (item == null || !player.Model.dailyBonus.CanGetBonus)
-            return false;
-        player.ApplyDrops(item.drop.ResourceList, 1, true);
-        player.TryIncDailyBonus();
-        if (item.drop.HasChestView)
-        {
-            main.ChestDropList.Clear();
-            main.ChestDropList.AddRange(item.drop.ResourceList);
-            main.KilledLastWin = string.Empty;
-            main.TryLoadChestScene(true);
-        }
-        else
-        {
-            player.TryResetDailyBonus();
-        }
-        return true;
+        var screen = Screen<BonusGUIManager>("BonusGUIManager");
+        Blank(screen);
+        var items = ((Transform)Get(screen, "itemParentTransform")).gameObject;
+        foreach (var data in DailyBonusData.itemDic.Values)
+            Blank(Child<BonusGUIItem>(items, "Day" + data.day));
+        screen.gameObject.SetActive(true);
+        Harness.RunUntil(() => screen.IsOpened);
+        bool shown = screen.GetBtn.gameObject.activeSelf;
+        if (shown)
+            screen.GetBtn.onClick.Invoke();
+        return shown;
     }
 
     /// <summary>

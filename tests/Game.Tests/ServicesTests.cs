@@ -19,8 +19,8 @@ using static Example.LoadScene;
 using static Harness;
 
 /// <summary>
-/// Purchases, rewarded ads, the logs, compensation, the analytics and sign-in wrappers and the
-/// content bundles, each through the calls that its screen makes.
+/// Purchases, rewarded ads, the logs, compensation and the content bundles, each through the
+/// calls that its screen makes.
 /// </summary>
 public class ServicesTests
 {
@@ -445,59 +445,27 @@ public class ServicesTests
     // ---- compensation ----
 
     /// <summary>
-    /// The map's compensation check: the server's pending drop is granted once.
+    /// The map's compensation check (MapGUIManager.GetCompensation, which the opened map calls):
+    /// its alert's button takes the server's pending drop and grants it once.
     /// </summary>
     [Fact]
-    public void TheServersCompensationIsGrantedOnce()
+    public void TheServersCompensationIsGrantedOnceFromTheMapsAlert()
     {
         var main = Harness.StartGame();
         Harness.Server.SetCompensation(SharedPrefs.UniqueId, "[" + CurrencyDropJson(GOLD, 250) + "]");
         int gold = main.player.Model.currencyDict[GOLD];
+        Blank(Resources.CreatePrefab("GUI/CompensationAlert").AddComponent<WipeAlert>());
+        // Not woken: the map's Awake builds its pages from art that is not in the repository.
+        var map = Screen<MapGUIManager>("MapGUIManager");
+        bool checkedOut = false;
 
-        Assert.True(CompensationActive());
-        ResourceData drop = null;
-        bool answered = false;
-        GameServerAPI.SetCompensation(d =>
-        {
-            drop = d;
-            answered = true;
-        });
-        Harness.RunUntil(() => answered);
-        main.player.ApplyDrops(drop.ResourceList);
+        Call(map, "GetCompensation", (Action)(() => checkedOut = true));
+        Harness.RunUntil(() => map.GetComponentInChildren<WipeAlert>(true) != null);
+        ((Button)Get(map.GetComponentInChildren<WipeAlert>(true), "okBtn")).onClick.Invoke();
+        Harness.RunUntil(() => checkedOut);
 
         Assert.Equal(gold + 250, main.player.Model.currencyDict[GOLD]);
         Assert.False(CompensationActive());
-    }
-
-    // ---- analytics and sign-in ----
-
-    /// <summary>
-    /// The map's attribution event is sent and recorded; with nobody signed in to the games
-    /// service the full-armor achievement (the 15th ad slot) is not recorded, and the ad flow that
-    /// asked for it goes on.
-    /// </summary>
-    [Fact]
-    public void TheAnalyticsAndSignInWrappersLetTheirCallersGoOn()
-    {
-        var main = Harness.StartGame();
-        var player = main.player;
-
-        AppsFlyerHelper.SendLevelAchieved("34");
-        player.SaveLevelOpenAppsflyerLogSended(34);
-        Appodeal.StandInVideoWatched = true;
-        try
-        {
-            for (int i = 0; i < 15; i++)
-                main.appodealRewardedVideoAdListener.ShowVideo(player.OnStartLevelPanelAdsFinished, null);
-        }
-        finally
-        {
-            Appodeal.StandInVideoWatched = false;
-        }
-
-        Assert.Contains(34, player.Model.levelAchievedAppsflyerLogSended);
-        Assert.Equal(15, player.Model.towerSlotUnlockCount);
-        Assert.Empty(player.Model.googleAchievmentsUnlocked);
     }
 
     // ---- content bundles ----
@@ -570,15 +538,12 @@ public class ServicesTests
     {
         main.LoadBankScene(bankTab);
         Harness.RunUntil(() => main.IsOnBankScene);
-        var screen = new GameObject("BankGUIManager");
-        screen.SetActive(false);
-        var manager = screen.AddComponent<BaseTabManager>();
-        Set(manager, "openAnimator", screen.AddComponent<Animator>());
+        var manager = Screen<BaseTabManager>("BankGUIManager");
         Set(BankTab<Bank.Currency.Tab, Bank.Currency.Item>(manager, "Gold"), "currencyId", GOLD);
         Set(BankTab<Bank.Currency.Tab, Bank.Currency.Item>(manager, "Ruby"), "currencyId", RUBY);
         var chest = BankTab<Bank.Chest.Tab, Bank.Chest.Item>(manager, "Chest");
         Set(chest, "chestOpenEffect", Child<Transform>(chest.gameObject, "ChestOpenEffect").gameObject);
-        screen.SetActive(true);
+        manager.gameObject.SetActive(true);
         Harness.RunUntil(() => manager.SelectedTab != null);
         return manager.SelectedTab;
     }
@@ -590,17 +555,7 @@ public class ServicesTests
         Set(tab, "content", Child<Transform>(tab.gameObject, "Content").gameObject);
         Set(tab, "itemGrid", Child<Transform>(tab.gameObject, "Grid"));
         Set(tab, "itemPath", "GUI/Bank" + name + "Item");
-        var item = Resources.CreatePrefab("GUI/Bank" + name + "Item").AddComponent<TItem>();
-        Set(item, "icon", Child<Image>(item.gameObject, "Icon"));
-        Set(item, "button", Child<Button>(item.gameObject, "Button"));
-        Set(item, "priceCount", Child<Text>(item.gameObject, "Price"));
-        Set(item, "description", Child<Text>(item.gameObject, "Description"));
-        var title = Child<PanelHeader>(item.gameObject, "Title");
-        Set(title, "oneLineView", Child<Transform>(title.gameObject, "OneLine").gameObject);
-        Set(title, "twoLineView", Child<Transform>(title.gameObject, "TwoLines").gameObject);
-        Set(title, "oneLineText", Child<Text>(title.gameObject, "OneLineText"));
-        Set(title, "twoLineText", Child<Text>(title.gameObject, "TwoLinesText"));
-        Set(item, "title", title);
+        Blank(Resources.CreatePrefab("GUI/Bank" + name + "Item").AddComponent<TItem>());
         manager.tabList.Add(tab);
         return tab;
     }

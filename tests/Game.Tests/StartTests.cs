@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Reflection;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -31,9 +29,6 @@ public class StartTests
     [Fact]
     public void TheStartFetchesAndCachesTheFirstLocationsBundle()
     {
-        // A new process has no bundle loaded yet.
-        ((IDictionary)typeof(DLCManager).GetField("assetBundleRefs", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-
         Harness.StartGame();
 
         Assert.True(Caching.IsVersionCached(Main.staticUrl + LocationData.IconDic[1].BundleLink, 1));
