@@ -22,10 +22,15 @@ public class CameraLayerView : MonoBehaviour
     /// <summary>
     /// When true, a touch stops a forced move and hands the camera back to the player.
     /// </summary>
-    public bool CanBreakForceMove { get; set; } = true;
+    public bool CanBreakForceMove
+    {
+        get { return canBreakForceMove; }
+        set { canBreakForceMove = value; }
+    }
 
     public Camera Camera { get { return levelCamera; } }
 
+    private bool canBreakForceMove = true;
     private float minY;
     private float maxY;
     private float forceMoveTargetY;

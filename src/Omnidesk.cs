@@ -39,12 +39,41 @@ public class OmnideskBuilder
 {
     private readonly Omnidesk omnidesk = new Omnidesk();
 
-    public OmnideskBuilder SetLocale(string locale) { omnidesk.locale = locale; return this; }
-    public OmnideskBuilder SetPlatform(string platform) { omnidesk.platform = platform; return this; }
-    public OmnideskBuilder SetPlatformID(string platformId) { omnidesk.platformId = platformId; return this; }
-    public OmnideskBuilder SetProjectName(string projectName) { omnidesk.projectName = projectName; return this; }
-    public OmnideskBuilder SetDevice(string device) { omnidesk.device = device; return this; }
-    public OmnideskBuilder SetBuild(string build) { omnidesk.build = build; return this; }
+    public OmnideskBuilder SetLocale(string locale)
+    {
+        omnidesk.locale = locale;
+        return this;
+    }
+
+    public OmnideskBuilder SetPlatform(string platform)
+    {
+        omnidesk.platform = platform;
+        return this;
+    }
+
+    public OmnideskBuilder SetPlatformID(string platformId)
+    {
+        omnidesk.platformId = platformId;
+        return this;
+    }
+
+    public OmnideskBuilder SetProjectName(string projectName)
+    {
+        omnidesk.projectName = projectName;
+        return this;
+    }
+
+    public OmnideskBuilder SetDevice(string device)
+    {
+        omnidesk.device = device;
+        return this;
+    }
+
+    public OmnideskBuilder SetBuild(string build)
+    {
+        omnidesk.build = build;
+        return this;
+    }
 
     public static explicit operator Omnidesk(OmnideskBuilder builder)
     {

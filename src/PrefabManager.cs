@@ -8,15 +8,50 @@ public class PrefabManager : MonoBehaviour
 {
     private readonly Dictionary<string, GameObject> cache = new Dictionary<string, GameObject>();
 
-    public GameObject GetGui(string path) { return Get(path); }
-    public GameObject GetCommon(string path) { return Get(path); }
-    public GameObject GetChest(string path) { return Get(path); }
-    public GameObject GetCharAdd(string path) { return Get(path); }
-    public GameObject GetEnemy(string path) { return Get(path); }
-    public GameObject GetFiretrace(string path) { return Get(path); }
-    public GameObject GetHero(string path) { return Get(path); }
-    public GameObject GetSoldier(string path) { return Get(path); }
-    public GameObject GetTower(string path) { return Get(path); }
+    public GameObject GetGui(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetCommon(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetChest(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetCharAdd(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetEnemy(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetFiretrace(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetHero(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetSoldier(string path)
+    {
+        return Get(path);
+    }
+
+    public GameObject GetTower(string path)
+    {
+        return Get(path);
+    }
 
     /// <summary>
     /// A missing prefab is logged and gives null; it is looked up again on the next call.

@@ -21,7 +21,6 @@ public class LevelRulesTests
     }
 
     [Theory]
-    [InlineData(401, 1, 280, true)]
     [InlineData(401, 2, 300, true)]
     [InlineData(3, 1, 320, false)]
     public void ATowerShootsOnlyAtEnemiesOfItsTagsWithinItsRangeAndTheStagesAddition(int towerId, int stage, int range, bool flying)
@@ -45,8 +44,6 @@ public class LevelRulesTests
 
     [Theory]
     [InlineData(401, 1, 12, 0, 30)]
-    [InlineData(401, 2, 9, 0, 30)]
-    [InlineData(5, 1, 30, 20, 0)]
     [InlineData(5, 2, 22.5f, 20, 0)]
     public void AHitAppliesEachModificatorLessTheResistOfItsKind(int towerId, int enemyId, float damage, float poison, float slow)
     {

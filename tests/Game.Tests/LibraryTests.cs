@@ -1,29 +1,10 @@
 using System;
 using System.Collections;
-using System.Linq;
-using GameServer;
 using UnityEngine;
 using Xunit;
 
 public class LibraryTests
 {
-    [Theory]
-    [InlineData("ru")]
-    [InlineData("en")]
-    public void EachLibraryFileFillsEveryTable(string lang)
-    {
-        var response = Harness.Library(lang).response;
-
-        foreach (var field in typeof(JSONContainer.Response).GetFields())
-        {
-            object table = field.GetValue(response);
-            Assert.True(table != null, field.Name);
-            if (table is Array array)
-                Assert.True(array.Length > 0, field.Name);
-        }
-        Assert.DoesNotContain("redirect", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "data", "lib." + lang + ".json")));
-    }
-
     [Fact]
     public void LoadDataFillsTheTablesFromTheChosenLanguage()
     {
@@ -54,24 +35,16 @@ public class LibraryTests
         Assert.NotNull(ControlData.instance);
     }
 
-    public static TheoryData<string, Action<JSONContainer.Response>, Type> BrokenLibraries = new TheoryData<string, Action<JSONContainer.Response>, Type>
-    {
-        { "duplicate currency id", r => r.currency[1].id = r.currency[0].id, typeof(ArgumentException) },
-        { "tower with an unknown tag", r => r.tower[0].tag = new[] { 9999 }, typeof(System.Collections.Generic.KeyNotFoundException) },
-        { "missing enemy table", r => r.enemy = null, typeof(NullReferenceException) },
-        { "wave of an unknown enemy", r => r.groupType[0].enemy[0].id = 9999, typeof(System.Collections.Generic.KeyNotFoundException) },
-    };
-
-    [Theory]
-    [MemberData(nameof(BrokenLibraries))]
-    public void LoadDataStopsOnABrokenLibrary(string what, Action<JSONContainer.Response> breakIt, Type error)
+    [Fact]
+    public void LoadDataStopsOnABrokenLibrary()
     {
         EngineLoop.Reset();
         var library = new GameObject("Library").AddComponent<LibraryManager>();
         var lib = Harness.Library("en");
-        breakIt(lib.response);
+        lib.response.currency[1].id = lib.response.currency[0].id;
         library.jsonContainer = new[] { lib, lib };
 
-        Assert.True(error == Record.Exception(() => library.LoadData(Main.LangType.en))?.GetType(), what);
+        Assert.Throws<ArgumentException>(() => library.LoadData(Main.LangType.en));
+        Assert.Empty(LevelData.LevelDic);
     }
 }

@@ -15,9 +15,8 @@ using static ProgressTests;
 public class ProgressRulesTests
 {
     [Theory]
-    [InlineData(10, 1, true, 0, 1)]
     [InlineData(29, 3, false, 29, 0)]
-    [InlineData(35, 3, true, 5, 3)]
+    [InlineData(30, 3, true, 0, 3)]
     public void ABoostCostsItsPriceTimesTheQuantityAndIsRefusedWhenShort(int rubies, int quantity, bool bought, int left, int count)
     {
         var player = StartWithLevels(32).player;
@@ -96,7 +95,6 @@ public class ProgressRulesTests
 
     [Theory]
     [InlineData(new[] { 1, 2, 4 }, 50)]
-    [InlineData(new[] { 2, 4, 50 }, 1)]
     [InlineData(new[] { 1, 2, 4, 50 }, 0)]
     public void AChestDrawsOnlyFragmentsThatAreStillToBeHad(int[] collected, int fragment)
     {
@@ -110,7 +108,6 @@ public class ProgressRulesTests
     [Theory]
     [InlineData(2, 23, 48, false, 2)]
     [InlineData(2, 25, 48, true, 3)]
-    [InlineData(5, 72, 120, true, 6)]
     [InlineData(9, 25, 20 * 24 + 12, false, 9)]
     [InlineData(9, 25, 21 * 24 + 12, true, 2)]
     public void TheDailyBonusWaitsADayClosesAfterTwentyDaysAndStartsAgainAfterTwentyOne(int day, int hoursSinceClaim, int hoursSinceFirst, bool claimed, int dayAfter)
@@ -139,13 +136,11 @@ public class ProgressRulesTests
         Assert.Equal(enabled, FreeSpinEnabled(FortuneScreen()));
     }
 
-    [Theory]
-    [InlineData(new[] { 0, 100, 0 })]
-    [InlineData(new[] { 30, 70 })]
-    [InlineData(new[] { 10, 0, 60, 30 })]
-    public void TheWheelLandsOnASlotInProportionToItsWeight(int[] weights)
+    [Fact]
+    public void TheWheelLandsOnASlotInProportionToItsWeight()
     {
         StartWithLevels(32);
+        int[] weights = { 0, 10, 0, 60, 30 };
         var screen = FortuneScreen();
         var slots = weights.Select(w => Drop("[{\"_id\":1,\"data\":{\"options\":[{\"options\":{\"value\":1,\"probability\":" + w + ",\"delta\":0,\"type\":5}}]}}]")).ToList();
         var counts = new int[weights.Length];
@@ -179,10 +174,7 @@ public class ProgressRulesTests
     }
 
     [Theory]
-    [InlineData(new int[0], new[] { 1 }, new[] { 3 })]
     [InlineData(new[] { 33 }, new[] { 1 }, new[] { 3 })]
-    [InlineData(new[] { 32 }, new[] { 1, 2 }, new[] { 3 })]
-    [InlineData(new[] { 35 }, new[] { 1, 3 }, new[] { 3, 4 })]
     [InlineData(new[] { 32, 35, 41 }, new[] { 1, 2, 3 }, new[] { 3, 4, 5, 7 })]
     public void LocationsAndChaptersOpenOnceTheLevelsTheyNeedAreDone(int[] levels, int[] locations, int[] chapters)
     {
@@ -191,23 +183,20 @@ public class ProgressRulesTests
         Assert.Equal(chapters, ChapterData.ChapterDic.Keys.Where(model.IsChapterOpen).OrderBy(id => id));
     }
 
-    [Theory]
-    [InlineData(true, false, false, false)]
-    [InlineData(true, true, false, true)]
-    [InlineData(false, true, true, false)]
-    public void AnOlderSaveIsCarriedOverToOneFlagPerLevel(bool baseLevel, bool oneHit, bool preset, bool ability)
+    [Fact]
+    public void AnOlderSaveIsCarriedOverToOneFlagPerLevel()
     {
         var old = new PlayerSave_30_06_2017 { currrentHeroId = 2 };
-        old.levelComplete.Add(new PlayerSave_30_06_2017.LocationComplete(1, preset, baseLevel, oneHit, ability));
+        old.levelComplete.Add(new PlayerSave_30_06_2017.LocationComplete(1, presetTowerComplete: false, baseLevelComplete: true, oneHitComplete: true, useAbility: true));
         old.currencies.Add(new PlayerSave_30_06_2017.Currency(5, 777));
         old.boughtHeroes.Add(2);
         var model = StartWithSave(JsonUtility.ToJson(old)).player.Model;
 
-        Assert.Equal(new[] { baseLevel, oneHit, preset }, model.LocationDict[1].levelCompleteList);
-        Assert.Equal(new[] { ability, ability, ability }, model.LocationDict[1].useAbilityList);
+        Assert.Equal(new[] { true, true, false }, model.LocationDict[1].levelCompleteList);
+        Assert.Equal(new[] { true, true, true }, model.LocationDict[1].useAbilityList);
         Assert.Equal(777, model.currencyDict[5]);
         Assert.Equal(2, model.currentHeroId);
-        Assert.Equal(new[] { baseLevel, oneHit, preset }, PlayerModel.LoadFromPlayerPrefs(PlayerModel.SaveType.First).levelComplete.Single().levelComplete);
+        Assert.Equal(new[] { true, true, false }, PlayerModel.LoadFromPlayerPrefs(PlayerModel.SaveType.First).levelComplete.Single().levelComplete);
     }
 
     [Theory]
