@@ -136,7 +136,7 @@ public static class Harness
     private static object Part(Type type, object value, string name, GameObject owner)
     {
         bool own = type.Assembly == typeof(Main).Assembly;
-        bool nested = own && type.Attributes.HasFlag(TypeAttributes.Serializable) && !typeof(UnityEngine.Object).IsAssignableFrom(type);
+        bool nested = own && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type);
         if (value != null && !nested || type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type) && !nested)
             return value ?? (type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(type) : null);
 
