@@ -335,11 +335,6 @@ public class BankActionSave
 
             item.startStamp = PFExtensions.PFExtension.GetTimestamp();
             item.levelId = levelId;
-            // After a paid loss offer the stored level id drops by one, applied after the new
-            // level was set.
-            if (item.wasPaid && item.levelId > 0)
-                item.levelId--;
-
             item.wasPaid = false;
         }
         else
