@@ -277,6 +277,10 @@ public class BlowLayerView : MonoBehaviour
         foreach (var enemy in ability.GetTargetInArea(this._levelView.Model))
         {
             var enemyView = this._levelView.Layers.GetUnitView(enemy.Id);
+            if (enemyView == null)
+            {
+                continue;
+            }
             var starsView = Create(enemyView.transform.position, "FireTrace/Stars2");
             if (starsView != null)
             {
