@@ -108,6 +108,10 @@ public class CellView : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
     {
         // Stops pending coroutines started on this cell before a new area is created.
         StopAllCoroutines();
+        if (towerArea != null)
+        {
+            Destroy(towerArea);
+        }
         towerArea = Instantiate(Main.Instance.Prefabs.GetCommon("TowerArea"));
         // The vertical scale is multiplied by the flatten coefficient, so the range circle is
         // drawn as an ellipse that matches the map's perspective.
