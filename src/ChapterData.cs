@@ -100,11 +100,10 @@ public class ChapterData
         
         foreach (var chapter in ChapterDic.Values)
         {
-            if (string.IsNullOrEmpty(chapter.BundleLink))
+            if (!string.IsNullOrEmpty(chapter.BundleLink))
             {
-                continue;
+                result.Add(chapter.BundleLink);
             }
-            result.Add(chapter.BundleLink);
             if (chapter.LocationList.Contains(location))
             {
                 // Locations with dot id below 4 in the first chapter need no chapter bundles, so
