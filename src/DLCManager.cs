@@ -135,8 +135,8 @@ public static class DLCManager
                 loader.addAssetBundle(CurrentDownload.assetBundle);
             }
             assetBundleRefs.Add(key, CurrentDownload.assetBundle);
-            // Level sprites are reloaded from the atlas after every new bundle.
-            Main.Instance.Sprites.LoadLevelSprites(LoadAllSpriteFromAtlas("Sprite/Object"));
+            // Level sprites are loaded from the atlas of the bundle just added.
+            Main.Instance.Sprites.LoadLevelSprites(CurrentDownload.assetBundle.LoadAssetWithSubAssets<Sprite>("Sprite/Object"));
             CurrentDownload = null;
             ErrorDownload = string.Empty;
             Debug.LogFormat("DownloadBundle loaded {0}", url);
