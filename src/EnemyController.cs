@@ -31,8 +31,9 @@ public class EnemyController
         }
         _level.UpdateModel(0);
 
-        // Wave models are built only once; later runs reuse them along with their shifted spawn
-        // times.
+        // Wave models are built again on each run, so spawn times and skip flags start from the
+        // level data.
+        _level.waveList.Clear();
         if (_level.waveList.Count <= 0)
         {
             for (int i = 0; i < _level.data.waveList.Count; i++)
