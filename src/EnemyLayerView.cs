@@ -96,15 +96,16 @@ public class EnemyLayerView : MonoBehaviour
 
     public void Remove(EnemyView view)
     {
-        // Reads view.Model, so the model must still be in the level's enemy dictionary or this
-        // call gets null.
-        if(_levelView.OnEnemyKilled != null)
+        // Reads view.Model, which is null once the model has left the level's enemy dictionary,
+        // so the kill callback and the fire-trace cleanup are skipped then.
+        if(_levelView.OnEnemyKilled != null && view.Model != null)
             _levelView.OnEnemyKilled(view.Model.Data.id);
 
         _itemDic.Remove(view.Id);
         view.Hide();
         // Fire traces aimed at this enemy are destroyed with it.
-        _levelView.Layers.fireTrace.Remove(view.Model);
+        if (view.Model != null)
+            _levelView.Layers.fireTrace.Remove(view.Model);
         Destroy(view.gameObject);
     }
 }
