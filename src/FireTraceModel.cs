@@ -73,15 +73,20 @@ public class FireTraceModel
       targets.Add(hero);
     }
 
-    // Targets are rebuilt in level order, not in replay order, and ids not found are dropped. The
-    // lists then line up by index only when every target is restored and the order is unchanged.
-    foreach (var target in targets)
+    // Targets are rebuilt in replay order; an id not found leaves a null entry so the lists stay
+    // aligned by index.
+    foreach (var targetId in replay.targetList)
     {
-      foreach (var targetId in replay.targetList)
+      UnitModel found = null;
+      foreach (var target in targets)
       {
         if (target.Id == targetId)
-          _targetList.Add(target);
+        {
+          found = target;
+          break;
+        }
       }
+      _targetList.Add(found);
     }
 
     Debug.AssertFormat(gunner != null, "There is no gunner with id {0}", replay.tower);

@@ -113,6 +113,11 @@ public class LevelModel
         {
             soldierDic.Add(enemyReplay.id, new SoldierModel(enemyReplay, this));
         }
+        heroList.Clear();
+        foreach (var heroReplay in replay.heroList)
+        {
+            heroList.Add(new HeroModel(heroReplay));
+        }
         fireTraceDic.Clear();
         foreach (var traceReplay in replay.fireTraceDic)
         {
@@ -133,11 +138,6 @@ public class LevelModel
         // inventory are rebuilt here rather than in a helper.
         baseHealthHistory = new HitPointModel(replay.baseHealthHistory);
         inventory = new InventoryModel(replay.inventory,this);
-        heroList.Clear();
-        foreach (var heroReplay in replay.heroList)
-        {
-            heroList.Add(new HeroModel(heroReplay));
-        }
     }
 
     /// <summary>
