@@ -31,8 +31,8 @@ public class AnimateTiledTexture : MonoBehaviour
             if (_index >= rows * columns)
                 _index = 0;
 		
-            // Index 1 of a 2 by 2 grid gives an offset of (0.5, 1).
-            Vector2 offset = new Vector2((float)_index / columns - (_index / columns), 1f - (float)(_index / columns) / rows);
+            // Index 1 of a 2 by 2 grid gives an offset of (0.5, 0.5).
+            Vector2 offset = new Vector2((float)_index / columns - (_index / columns), 1f - (float)(_index / columns + 1) / rows);
 		
             _cachedRenderer.sharedMaterial.SetTextureOffset("_MainTex", offset);
 		

@@ -42,8 +42,8 @@ namespace Game.Components
                     _index = 0;
 		
                 // x is the fractional column and y counts down from the top; with 2 columns and 2
-                // rows, index 3 gives (0.5, 0.5).
-                Vector2 offset = new Vector2((float)_index / columns - (_index / columns), 1f - (float)(_index / columns) / rows);
+                // rows, index 3 gives (0.5, 0).
+                Vector2 offset = new Vector2((float)_index / columns - (_index / columns), 1f - (float)(_index / columns + 1) / rows);
 		
                 _cachedRenderer.sharedMaterial.SetTextureOffset("_MainTex", offset);
 		
