@@ -51,7 +51,7 @@ public class TargetingData
 
     /// <summary>
     /// Private, so instances come only from Load. Every nested library field (type, level,
-    /// creation, paid, platform, boughtBankTypes, defeat) must be non-null, or this throws.
+    /// creation, age, paid, balance, platform, boughtBankTypes, defeat) must be non-null, or this throws.
     /// </summary>
     private TargetingData(GameServer.TargetingLibItem libItem)
     {
@@ -71,12 +71,14 @@ public class TargetingData
 
         this.level = new Range { min = libItem.level.min, max = libItem.level.max };
         this.creation = new Range { min = libItem.creation.min, max = libItem.creation.max };
+        this.age = new Range { min = libItem.age.min, max = libItem.age.max };
 
         this.paid = new Inequality { less = libItem.paid.lt, great = libItem.paid.gt };
         this.paidCount = new Inequality { less = libItem.paidCount.lt, great = libItem.paidCount.gt };
 
         this.lastPaid = new Inequality { less = libItem.lastPaid.lt, great = libItem.lastPaid.gt };
         this.lastSeen = new InequalityEnable { active = libItem.lastSeen.active, less = libItem.lastSeen.lt, great = libItem.lastSeen.gt };
+        this.balance = new Inequality { less = libItem.balance.lt, great = libItem.balance.gt };
 
         // The list is a new copy, so changes to idList leave the library item untouched.
         this.platform = new SocialPlatform { sex = libItem.platform.sex, idList = new List<string>(libItem.platform.ids) };
@@ -98,9 +100,6 @@ public class TargetingData
     public Range level;
     public Inequality paid;
     public Inequality paidCount;
-    /// <summary>
-    /// The constructor never sets age or balance, so both stay null.
-    /// </summary>
     public Range age;
     public Inequality lastPaid;
     public InequalityEnable lastSeen;

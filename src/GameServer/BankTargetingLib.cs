@@ -153,8 +153,8 @@ public class BankTargetingData
     }
 
     /// <summary>
-    /// Every nested block in the source (level, creation, paid, paidCount, lastPaid, lastSeen,
-    /// platform, boughtBankTypes) is dereferenced without a check, so a missing one throws. type
+    /// Every nested block in the source (level, creation, age, paid, paidCount, lastPaid, balance,
+    /// lastSeen, platform, boughtBankTypes) is dereferenced without a check, so a missing one throws. type
     /// must also be non-null.
     /// </summary>
     private BankTargetingData(GameServer.TargetingLibItem libItem)
@@ -192,6 +192,12 @@ public class BankTargetingData
             max = libItem.creation.max
         };
 
+        age = new Range
+        {
+            min = libItem.age.min,
+            max = libItem.age.max
+        };
+
         paid = new Inequality
         {
             less = libItem.paid.lt,
@@ -208,6 +214,12 @@ public class BankTargetingData
         {
             less = libItem.lastPaid.lt,
             great = libItem.lastPaid.gt
+        };
+
+        balance = new Inequality
+        {
+            less = libItem.balance.lt,
+            great = libItem.balance.gt
         };
 
         lastSeen = new InequalityEnable 
