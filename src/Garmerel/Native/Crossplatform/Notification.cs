@@ -42,7 +42,7 @@ namespace Garmerel.Native.Crossplatform
 
 		public static int GetLaunchNotification(int notificationID)
 		{
-			return notificationSDK.Call<int>( "GetLaunchNotification", notificationID );
+			return notificationSDK.CallStatic<int>( "GetLaunchNotification", notificationID );
 		}
 	}
 }
