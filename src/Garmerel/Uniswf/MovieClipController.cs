@@ -262,9 +262,10 @@ namespace Garmerel.Uniswf
 				return _movieClipBehaviour.transform.position;
 			}
 
-            // The child's origin in clip space, mapped to world space through the clip object's
-            // transform.
+            // The child's origin in clip space, scaled by the draw scale as Width and Height are,
+            // then mapped to world space through the clip object's transform.
             Vector2 pos = child.localToGlobal(Vector2.zero);
+            pos = new Vector2(pos.x * _movieClipBehaviour.drawScale.x, pos.y * _movieClipBehaviour.drawScale.y);
             Vector3 worldPos = _movieClipBehaviour.transform.TransformPoint(pos);
 			return worldPos;
         }
