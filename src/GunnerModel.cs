@@ -417,6 +417,7 @@ public abstract class GunnerModel
             //лечим союзников
             foreach (UnitModel enemy in TargetAllyList)
             {
+                if (count >= ability.TargetCount) break;
                 if (!enemy.IsNowEnabled)
                 {
                     continue;
@@ -449,6 +450,7 @@ public abstract class GunnerModel
             //баффим врагов
             foreach (UnitModel enemy in TargetEnemyList)
             {
+                if (count >= ability.TargetCount) break;
                 if (!enemy.IsNowEnabled)
                 {
                     continue;
