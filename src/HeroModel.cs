@@ -57,7 +57,7 @@ public class HeroModel : UnitModel
     {
         ClearCooldownAbility(birthTime);
         // The short impulse brings health back to full at the moment of birth.
-        HealthHistory.AppendShortImpulse(birthTime, data.propertyList[currentLevel].hp);
+        HealthHistory.AppendShortImpulse(birthTime, levelData.hp);
         _birthTime.Add(birthTime);
         Position = pos;
         positionHistory.Set(birthTime, pos);
