@@ -351,7 +351,7 @@ public class HitPointModel
         {
             // A new node inherits the rate in force at its time so the change stacks on top of it.
             var rate_before = GetRate(startTime);
-            currNode = new BreakNode(startTime, rate + rate_before, maxValue);
+            currNode = new BreakNode(startTime, rate + rate_before, maxValue) { startValue = _deafultValue };
             _nodeList.Add(currNode);
             _nodeList.Sort(BreakNode.Compare);
             index = _nodeList.IndexOf(currNode);
