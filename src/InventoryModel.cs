@@ -175,8 +175,7 @@ public class InventoryModel
                 }
                 else
                 {
-                    // The fragment title is looked up in the currency table with a fragment id.
-                    Debug.LogErrorFormat("SubstractPrice: {0} is not enough", CurrencyTypeData.itemDic[resourcePrefab.typeData.id].title);
+                    Debug.LogErrorFormat("SubstractPrice: {0} is not enough", resourcePrefab.typeData.title);
                 }
             }
         }
