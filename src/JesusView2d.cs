@@ -10,8 +10,10 @@ public class JesusView2d : SoldierView2d {
     protected override void ShowWalkAnimation(float localTime)
     {
         base.ShowWalkAnimation(localTime);
-        topAnimator2D.PlayAction(UnitAnimator.State.walk, true, localTime);
-        bottomAnimator2D.PlayAction(UnitAnimator.State.walk, true, localTime);
+        if (topAnimator2D != null)
+            topAnimator2D.PlayAction(UnitAnimator.State.walk, true, localTime);
+        if (bottomAnimator2D != null)
+            bottomAnimator2D.PlayAction(UnitAnimator.State.walk, true, localTime);
     }
 
     /// <summary>
