@@ -214,9 +214,9 @@ public class LevelModel
     /// </summary>
     public List<WaveModel> GetActiveWaves(float time)
     {
-        // Only waves with spawnTime at or after time qualify, so a wave that already spawned is
-        // never reported as active here.
-        return waveList.FindAll(item => item.spawnTime >= time && item.IsCompleted(this, time) == false);
+        // Only waves with spawnTime at or before time qualify, so a wave that has not spawned yet
+        // is never reported as active here.
+        return waveList.FindAll(item => item.spawnTime <= time && item.IsCompleted(this, time) == false);
     }
 
      /// <summary>
