@@ -645,7 +645,7 @@ public class LevelView : MonoBehaviour
             ability_start_time += 6f;
 
         // When the controller rejects the placement, a cross is shown and the buff stays selected,
-        // with its handlers still pending.
+        // with its handler still pending.
         if (!Controller.ApplyBuff(ability_start_time, CurrentBuff, ToModel(_buffAreaPos)))
         {
             ShowCross(_buffAreaPos);
@@ -659,7 +659,7 @@ public class LevelView : MonoBehaviour
 
         AchieveUseBuff(CurrentBuff.id);
         if (OnApplyBuff != null) OnApplyBuff();
-        // Handlers added in TryShowBuffArea run once and are then cleared, so the buff is charged
+        // The handler set in TryShowBuffArea runs once and is then cleared, so the buff is charged
         // only on a successful use.
         OnApplyBuff = null;
         CurrentBuff = null;
@@ -707,9 +707,9 @@ public class LevelView : MonoBehaviour
             BuffArea.transform.localPosition = cellView.transform.localPosition;
         }
 
-        // Adds a handler each time this is called, and all of them run together when the buff is
-        // applied.
-        OnApplyBuff += () =>
+        // Sets the handler each time this is called, replacing any earlier one, so it runs once when
+        // the buff is applied.
+        OnApplyBuff = () =>
         {
             Main.Instance.player.Decrease(CurrentBuff, 1);
             if (callback != null) callback();
