@@ -160,6 +160,11 @@ public class LibraryManager : MonoBehaviour
         {        
             if (myWWW.isDone)
             {
+                if (!string.IsNullOrEmpty(myWWW.error))
+                {
+                    Debug.LogError(myWWW.error);
+                    return null;
+                }
                 // A body that contains "redirect" is not parsed. The same language is requested
                 // again instead.
                 if (myWWW.text.Contains("redirect"))
