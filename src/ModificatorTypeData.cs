@@ -276,10 +276,11 @@ public class ModificatorTypeData {
             foreach (var item2 in ModificatorTypeDic.Values)
                 if (item2.prev == item.id) {
                     item.next = item2;
-                    // Also writes the next level's value. For a next that itself has a successor
-                    // this is overwritten later, so the assignment sticks only for the last level
-                    // of a chain.
-                    item.value = item.next.value = item.GetValue();
+                    // Also evaluates the next level's own value. For a next that itself has a
+                    // successor this is done again when it is visited, so it matters only for the
+                    // last level of a chain.
+                    item.value = item.GetValue();
+                    item.next.value = item.next.GetValue();
                     item.delta = item.GetDelta();
                     break;
                 }
