@@ -84,8 +84,9 @@ public class NotificationController
     public void RefreshAbility()
     {
         Main.Instance.LogManager.CancelNotification((int)LogId.UpgradeAbilityNotification);
-        LocalNotification.Cancel((int)LogId.UpgradeTowerNotification);
         var timeNow = PFExtension.GetTimestamp();
+        if (!model.IsTowerUpgrading(timeNow))
+            LocalNotification.Cancel((int)LogId.UpgradeTowerNotification);
         int sec = model.IsUpgradeProgress(timeNow);
         if (sec <= minTimeSec)
             return;
