@@ -92,9 +92,9 @@ public class PathData
     }
 
     /// <summary>
-    /// Distance along the path for a point lying on it. The point only counts when it is collinear
-    /// with a segment (dot product within 0.001 of 1) and no farther from that segment's start than
-    /// the segment's length. Otherwise it returns totalLength.
+    /// Distance along the path for a point lying on it. The point counts when it is a segment's
+    /// start, or is collinear with the segment (dot product within 0.001 of 1) and no farther from
+    /// its start than the segment's length. Otherwise it returns totalLength.
     /// </summary>
     public float GetLen(Vector3 pos)
     {
@@ -109,7 +109,7 @@ public class PathData
             {
                 float dot = Vector3.Dot(p1.normalized, p2.normalized);
 
-                if (Math.Abs(dot - 1) < 0.001f)
+                if (p1.sqrMagnitude == 0f || Math.Abs(dot - 1) < 0.001f)
                 {
                     return normal + p1.magnitude;
                 }
