@@ -285,8 +285,8 @@ public class PathFindController
 
 		public Pos(Vector3 modelPos)
 		{
-			x = Mathf.RoundToInt(modelPos.x * 2 / ControlData.instance.cellSize.width);
-			y = Mathf.RoundToInt(modelPos.y * 2 / ControlData.instance.cellSize.height);
+			x = Mathf.FloorToInt(modelPos.x * 2 / ControlData.instance.cellSize.width);
+			y = Mathf.FloorToInt(modelPos.y * 2 / ControlData.instance.cellSize.height);
 		}
 
 		public Vector3 ModelPos { 
