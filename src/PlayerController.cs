@@ -137,10 +137,6 @@ public class PlayerController
         }
 
         var heroUpgrade = Model.heroUpgrade[heroId];
-        // The first modificator is added before the search below, so that search finds it. If it
-        // shares a generation with data, it is then replaced by itself at no cost.
-        if (heroUpgrade.modificators.Count == 0)
-            heroUpgrade.modificators.Add(data.id);
         var replaceModificatorId = 0;
         // Finds the modificator from the same generation group as data, if the hero already has
         // one. An id of 0 means no modificator from the group is held yet.
@@ -910,9 +906,12 @@ public class PlayerController
         if (Model.GetAbilityGradeInfo(data) == null)
             return false;
 
-        // Unlike the tower version, there is no affordability check here. ManualApplyCurrencyDrop
+        // As in the tower version, the speed-up has to be affordable. ManualApplyCurrencyDrop
         // clamps the balance at zero.
         var hardCount = data.GetCompleteUpgradeHardCount(data.LeftedTimeUpgradeComplete);
+        if (!Model.EnougthHard(hardCount))
+            return false;
+
         ManualApplyCurrencyDrop(HardCurrencyId, -hardCount);
         Model.GetAbilityGradeInfo(data).startUpgradeTimestamp = 0;
         Notification.RefreshAbility();
