@@ -339,7 +339,10 @@ public class SoldierController
     {
         var archIndex = soldier.NextArcherIndex;
         if (archIndex < 0)
-            return soldier.MinFireTime;
+        {
+            soldier.NextMove = soldier.MinFireTime;
+            return GetNextMove();
+        }
 
         var target = FindArcherTarget(soldier, archIndex);
 
