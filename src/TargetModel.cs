@@ -56,12 +56,12 @@ public class TargetModel
 			var finishTime = _timeList[finish];
 			var startPath = _pathHistory[startTime];
 			var finishPath = _pathHistory[finishTime];
-			// Progress with the same sign at both ends means the leg is already done, so the
-			// finish point is returned.
+			// Positive progress at both ends means the leg is already done, so the finish point
+			// is returned; non-positive at both ends means it has not begun, so the start point is.
 			if (startPath > 0f && finishPath > 0f)
 				return _pointList[finish];		// Идем в точку финиша
 			if (startPath <= 0f && finishPath <= 0f)
-				return _pointList[finish];		// Стоим на точке старта
+				return _pointList[start];		// Стоим на точке старта
 			var startPos = _pointList[start];
 			var finishPos = _pointList[finish];
 			if ((finishPos - startPos).sqrMagnitude >= MIN_DISTANCE)
