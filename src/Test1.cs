@@ -18,8 +18,9 @@ public class Test1 : MonoBehaviour
         {
             while (actions.Count > 0)
             {
-                actions[0].Invoke();
+                Action action = actions[0];
                 actions.RemoveAt(0);
+                action.Invoke();
             }
         }
     }
