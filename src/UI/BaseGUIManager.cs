@@ -105,11 +105,15 @@ namespace UI
         public virtual void OnBackClick()
         {
             // While pausing is off, back only closes the top panel and never leaves the scene.
+            // StartLevelPanel.Close then only leaves its tower-change mode, so it stays on the stack.
             if (!CanPause)
             {
                 if (!IteractionLocked && openedPanel.Any())
                 {
-                    openedPanel.Last().Close();
+                    if (openedPanel.Last() is StartLevelPanel)
+                        openedPanel.Last().Close();
+                    else
+                        TryHideOpenedPanel();
                 }
                 return;
             }
@@ -242,7 +246,7 @@ namespace UI
 
             // Drops the navigation panel's sorting order to 9 and moves the curtain up, and puts
             // order 12 and the first sibling position back when the panel closes.
-            if (onTopStartLevelPanel)
+            if (onTopStartLevelPanel && NavigationPanel != null)
             {
                 NavigationPanel.GetComponent<Canvas>().sortingOrder = 9;
                 PanelCurtain.GetComponent<RectTransform>().SetSiblingIndex(1);
@@ -327,9 +331,8 @@ namespace UI
         public void HideAllOpenedPanel()
         {
             TryHideOpenedPopup();
-            // openedPanel shrinks inside the loop while i grows, so only about half the panels
-            // close, and a locked state closes none.
-            for (int i = 0; i < openedPanel.Count; i++)
+            // One try per panel open at the start; a locked state closes none.
+            for (int i = openedPanel.Count; i > 0; i--)
             {
                 TryHideOpenedPanel();
             }

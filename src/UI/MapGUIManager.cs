@@ -270,11 +270,17 @@ namespace UI
 
         public override void OnBackClick()
         {
-            // When pausing is not allowed, Back only closes the topmost panel.
+            // When pausing is not allowed, Back only closes the topmost panel. StartLevelPanel.Close
+            // then only leaves its tower-change mode, so it stays on the stack.
             if (!CanPause)
             {
                 if (!IteractionLocked && openedPanel.Any())
-                    openedPanel.Last().Close();
+                {
+                    if (openedPanel.Last() is StartLevelPanel)
+                        openedPanel.Last().Close();
+                    else
+                        TryHideOpenedPanel();
+                }
                 return;
             }
 
