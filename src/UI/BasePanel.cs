@@ -45,7 +45,7 @@ namespace UI
 
         public virtual void OnOpenAnimFinish()
         {
-            if(openAnimator.GetFloat("Speed") < 0f)
+            if(openAnimator != null && openAnimator.GetFloat("Speed") < 0f)
                 return;
 
             manager.IteractionLocked = false;
@@ -56,7 +56,7 @@ namespace UI
 
         public virtual void OnCloseAnimFinish()
         {
-            if(openAnimator.GetFloat("Speed") > 0f)
+            if(openAnimator != null && openAnimator.GetFloat("Speed") > 0f)
                 return;
 
             manager.IteractionLocked = false;
