@@ -330,6 +330,9 @@ namespace UI
                 gameObject.SetActive(false);
                 Manager.LevelView.UnPauseGame();
                 Manager.IteractionLocked = false;
+                if (OnClose != null)
+                    OnClose();
+                OnClose = null;
             }
             );
         }

@@ -468,9 +468,9 @@ namespace UI
 
                 if (ConfirmBuildPanel.gameObject.activeInHierarchy)
                 {
-                    // The confirm panel is reloaded for the new cell after the build panel's
+                    // The confirm panel is reloaded for the new cell after its own
                     // OnClose fires.
-                    BuildPanel.OnClose += () =>
+                    ConfirmBuildPanel.OnClose += () =>
                     {
                         ConfirmBuildPanel.Load(cellView, this, currentTower.data, currentTower.stageNum);
                     };
