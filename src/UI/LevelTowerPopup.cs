@@ -117,11 +117,13 @@ namespace UI
             {
 
 
+                damageText.transform.parent.gameObject.SetActive(true);
                 damageText.text = string.Format("{0}", damage1);
             }
 
             if (!TowerTypeData.HOLY_POST_FIRST.Contains(data.rootTypeId))
             {
+                rangeText.transform.parent.gameObject.SetActive(true);
                 rangeText.text = string.Format("{0}", ControlData.instance.GetTowerRangeStr(range3));
             }
             else
