@@ -363,7 +363,7 @@ namespace UI
             DeviceInfo.CheckInternet(() =>
             {
                 _checkInternet = 1;
-                LoadFromServer();
+                LoadGameOnline();
             }, () =>
             {
                 _checkInternet -= 1;
