@@ -81,7 +81,7 @@ namespace UI {
             foreach(TagTypeData tagData in data.tagList) {
                 // Tag names are appended to the existing text with no separator, so loading twice
                 // repeats them.
-                targetText.text += tagData.name;
+                tagResistText.text += tagData.name;
             }
         }
 
