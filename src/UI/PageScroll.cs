@@ -12,10 +12,10 @@ namespace UI
         public Func<int, bool> onScroll;
 
         /// <summary>
-        /// Swipe threshold is one eighth of screen width at construction, e.g. 135 px on a
+        /// Swipe threshold is one eighth of screen width at Awake, e.g. 135 px on a
         /// 1080-px-wide screen.
         /// </summary>
-        private readonly int MIN_SCROLL_DELTA = Screen.width / 8;
+        private int MIN_SCROLL_DELTA;
         private int selected = -1;
         private Vector3 lastTouchPosition;
         private bool canScroll;
@@ -24,6 +24,7 @@ namespace UI
 
         private void Awake()
         {
+            MIN_SCROLL_DELTA = Screen.width / 8;
             // Stays disabled until Load finds at least one item, so Update does not read touches
             // with no list.
             enabled = false;
