@@ -18,9 +18,10 @@ namespace UI.ScreenWithTabAndScrollablePages.Upgrade.Ability
             }
             // Runs after the in-progress list, so a completed grade overwrites an in-progress one
             // for the same line.
+            var firstGrades = BuffTypeData.FIRST_GRADES.ToList();
             foreach (var id in Main.Instance.player.Model.GetCompleteUpgradeAbilityList())
             {
-                data[data.IndexOf(BuffTypeData.itemDic[id].FirstGradeId)] = id;
+                data[firstGrades.IndexOf(BuffTypeData.itemDic[id].FirstGradeId)] = id;
             }
             return data;
         }
