@@ -109,7 +109,7 @@ namespace UI.ScreenWithTabAndScrollablePages.Upgrade
         }
 
         /// <summary>
-        /// Called again after an upgrade, so LoadBtn adds one more click listener each time it
+        /// Called again after an upgrade; LoadBtn keeps a single click listener however often it
         /// runs.
         /// </summary>
         protected void SetCompleteUpgrade()
@@ -169,10 +169,13 @@ namespace UI.ScreenWithTabAndScrollablePages.Upgrade
 
         private void LoadBtn()
         {
-            button.onClick.AddListener(() =>
-            {
-                if (onClick != null) onClick();
-            });
+            button.onClick.RemoveListener(OnButtonClick);
+            button.onClick.AddListener(OnButtonClick);
+        }
+
+        private void OnButtonClick()
+        {
+            if (onClick != null) onClick();
         }
 
         private void LoadTime()
