@@ -69,6 +69,8 @@ namespace UI
         {
             // Clamps the grid between leftBound and 0 after each scroll change. Resetting to zero
             // also resets y.
+            if (rowCount != 0 && columnCount != 0)
+                leftBound = (float)-((System.Math.Ceiling((float)gridRect.childCount / rowCount)  - columnCount) / columnCount * gridRect.sizeDelta.x);
             if (gridRect.transform.localPosition.x > 0)
                 gridRect.transform.localPosition = Vector2.zero;
             if (gridRect.transform.localPosition.x < leftBound)
