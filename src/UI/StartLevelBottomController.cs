@@ -48,7 +48,7 @@ namespace UI
         {
             // Animation events can fire while the clip plays in reverse. Speed tells the
             // direction, so the open callback runs only when playing forward.
-            if (0 > openAnimator.GetFloat("Speed"))
+            if (openAnimator != null && 0 > openAnimator.GetFloat("Speed"))
                 return;
             manager.IteractionLocked = false;
             if (OnOpen != null)
@@ -60,7 +60,7 @@ namespace UI
         public void OnCloseAnimFinish()
         {
             // Runs only when the clip plays backwards, the mirror of OnOpenAnimFinish.
-            if (0 < openAnimator.GetFloat("Speed"))
+            if (openAnimator != null && 0 < openAnimator.GetFloat("Speed"))
                 return;
             manager.IteractionLocked = false;
             if (OnClose != null)
