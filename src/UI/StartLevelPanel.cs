@@ -520,8 +520,10 @@ namespace UI
         /// </summary>
         void SetBottomUnderCurtain()
         {
-            // AddComponent runs on each hero page load.
-            var canvas = bottomPartPanelTransform.gameObject.AddComponent<Canvas>();
+            // The canvas is added only when the bottom part has none yet.
+            var canvas = bottomPartPanelTransform.gameObject.GetComponent<Canvas>();
+            if (canvas == null)
+                canvas = bottomPartPanelTransform.gameObject.AddComponent<Canvas>();
             canvas.overrideSorting = true;
             canvas.sortingLayerName = "UI";
             canvas.sortingOrder = 9;
@@ -825,8 +827,9 @@ namespace UI
                 heroBtn.gameObject.SetActive(true);
                 heroBtnIcon.sprite = HeroIconLoader.GetSprite(Main.Instance.player.Model.currentHeroId, HeroIconLoader.Type.small);
                 heroBtnIcon.SetNativeSize();
-                // The hero button gets another listener here in addition to any from Load when a
-                // hero was already selected.
+                // The hero button's listener is replaced here, so any from Load is not kept
+                // alongside it.
+                heroBtn.onClick.RemoveAllListeners();
                 heroBtn.onClick.AddListener(() =>
                     {
                         if (!sceneManager.IteractionLocked)
