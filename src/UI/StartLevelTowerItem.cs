@@ -40,6 +40,8 @@ namespace UI
         {
             this.panel = panel;
             Data = data;
+            icon.enabled = true;
+            iconBack.enabled = true;
             icon.sprite = TowerIconLoader.GetSprite(data.Id, TowerIconLoader.Type.big);
             icon.SetNativeSize();
             iconBack.sprite = TowerIconLoader.GetSprite(data.Id, TowerIconLoader.Type.back);
