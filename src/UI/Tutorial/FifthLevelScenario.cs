@@ -93,10 +93,14 @@ namespace UI.Tutorial
 
         public override void Break()
         {
-            // A null highlight means the buff item was never shown, so there is no listener or
-            // coroutine to undo.
+            // A null highlight means the buff item was never shown, so only the enemy-wait
+            // coroutine may still need stopping, and the screen is released from the tutorial as
+            // Panel.Stop would do.
             if (tutorialManager == null)
             {
+                if (waitEnemyCrtn != null)
+                    levelGuiManager.StopCoroutine(waitEnemyCrtn);
+                levelGuiManager.TutorialScenarios = null;
                 return;
             }
 
