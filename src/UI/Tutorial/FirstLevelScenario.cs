@@ -42,6 +42,7 @@ namespace UI.Tutorial
 		DialogPanel dialogPanel;
 		UnityAction onNextBtnClick;
 		IEnumerator waitEnemyCrtn;
+		bool broken;
 
 		GameObject firstCellObj;
 		GameObject secondCellObj;
@@ -79,6 +80,10 @@ namespace UI.Tutorial
 				dialogPanel = levelGuiManager.ShowDialogPanel(dialogIds[0], true);
 				dialogPanel.OnClose += delegate () {
 
+					// Back closes this dialog just before Break; after a break nothing goes on.
+					if(broken) {
+						return;
+					}
 					tutorialManager = Panel.Show(levelGuiManager, firstCellObj, true, cellHighlightScale);					
 					tutorialManager.ShowSelect(firstCellObj.transform.position, 1);
 					levelGuiManager.LevelView.OnCellClick += OnFirstCellClick;
@@ -159,9 +164,14 @@ namespace UI.Tutorial
 		{	
 			Debug.LogFormat("Break!");
 
-			// A null overlay means the first dialog was never closed, so no handlers are attached
-			// and there is nothing to undo.
+			// A null overlay means the first dialog was never closed, so no stage handlers are
+			// attached: the enemy wait is stopped, the dialog's close does not go on, and the screen
+			// is released from the tutorial as Panel.Stop would do.
 			if(tutorialManager == null) {
+				broken = true;
+				base.Break();
+				levelGuiManager.StopCoroutine(waitEnemyCrtn);
+				levelGuiManager.TutorialScenarios = null;
 				return;
 			}
 
@@ -170,6 +180,7 @@ namespace UI.Tutorial
 			// Unsubscribing every stage handler is harmless even when it was never added, so Break
 			// does not track which stage was reached.
 			levelGuiManager.LevelView.OnCellClick -= OnFirstCellClick;
+			levelGuiManager.LevelView.OnCellClick -= OnThirdCellClick;
 
 			if(saltCatapult != null)
 			{
@@ -234,6 +245,8 @@ namespace UI.Tutorial
 				tutorialManager.ShowSelect(saltCatapult.gameObject.transform.position, 1, -10000, false, true);
 
 				saltCatapult.OnClick += delegate () {	
+					// Build items live for the whole level, so the handler removes itself.
+					saltCatapult.OnClick = null;
 
 					tutorialManager.SetCollidersEnabled(false);
 					tutorialManager.EnableUIButton( levelGuiManager.ConfirmBuildPanel.YesBtn.gameObject );
@@ -306,6 +319,7 @@ namespace UI.Tutorial
 				tutorialManager.ShowSelect(holyPost.transform.position, 1, -10000, false, true);
 
 				holyPost.OnClick += delegate() {
+					holyPost.OnClick = null;
 					Debug.LogFormat("levelGuiManager.ConfirmBuildPanel.YesBtn.onClick.AddListener 6");
 
 					tutorialManager.SetCollidersEnabled(false);
@@ -374,11 +388,11 @@ namespace UI.Tutorial
 
 				// Waits for the first live enemy whose data id is 2; polled once per frame.
 				var enemy = levelGuiManager.LevelView.Layers.enemy.ItemDic.Values.FirstOrDefault(f => f.Model.Data.id == 2);
-				if(enemy != null && levelGuiManager.LevelView.LocalTime - enemy.Model.BirthTime > enemyWaitTime)
+				if(enemy != null && saltCatapult != null && levelGuiManager.LevelView.LocalTime - enemy.Model.BirthTime > enemyWaitTime)
 				{
 
-					// saltCatapult is set in OnFirstCellClick, so this assumes the first stage ran
-					// before the enemy aged past enemyWaitTime.
+					// saltCatapult is set in OnFirstCellClick; the check above waits until the
+					// first stage has run.
 					if(levelGuiManager.LevelView.Model.inventory.HasPrice(
 						levelGuiManager.LevelView.LocalTime, 
 						saltCatapult.Data.price[0].ResourceList))
@@ -425,6 +439,7 @@ namespace UI.Tutorial
 				tutorialManager.ShowSelect(saltCatapult.gameObject.transform.position, 1, -10000, false, true);
 
 				saltCatapult.OnClick += delegate () {
+					saltCatapult.OnClick = null;
 
 					tutorialManager.SetCollidersEnabled(false);
 					tutorialManager.EnableUIButton( levelGuiManager.ConfirmBuildPanel.YesBtn.gameObject );
