@@ -27,6 +27,7 @@ namespace UI.Tutorial
         private GameObject firstCellObj;
         private GameObject secondCellObj;
         private BuildItem holyPost;
+        private bool holyPostClicked;
 
         int enemyKilledCount;
 
@@ -118,8 +119,8 @@ namespace UI.Tutorial
 
             // Colliders are turned off so a tap on the dimmed overlay can't close the build panel.
             tutorialManager.SetCollidersEnabled(false); // Чтобы случайно не закрыть панель постройки
-            // The subscription is added every time the build panel opens, so reopening it adds
-            // another OnClick handler to the holy post.
+            // OnOpen is cleared once it fires, but the holy post's OnClick stays on the build item
+            // for the whole level, so its handler runs only for the first click.
             levelGuiManager.BuildPanel.OnOpen += () =>
             {
                 tutorialManager.HightlightUIObject(holyPost.gameObject, true);
@@ -127,6 +128,8 @@ namespace UI.Tutorial
 
                 holyPost.OnClick += () =>
                 {
+                    if (holyPostClicked) return;
+                    holyPostClicked = true;
                     LogStep();
 
                     // Панель подтверждения
@@ -285,6 +288,7 @@ namespace UI.Tutorial
             base.Break();
 
             levelGuiManager.LevelView.OnCellClick -= OnFirstCellClick;
+            levelGuiManager.LevelView.OnCellClick -= OnSecondCellClick;
 
             if (holyPost != null)
                 holyPost.OnClick = null;
