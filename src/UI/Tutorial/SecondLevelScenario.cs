@@ -137,6 +137,7 @@ namespace UI.Tutorial {
 				tutorialManager.HightlightUIObject(buildPanelItem.gameObject, true);
 				tutorialManager.ShowSelect(buildPanelItem.transform.position);
 				buildPanelItem.OnClick += () => {
+					buildPanelItem.OnClick = null;
 					LogStep();
 					tutorialManager.SetCollidersEnabled(false);
 					tutorialManager.EnableUIButton(levelGuiManager.ConfirmBuildPanel.YesBtn.gameObject);
