@@ -103,8 +103,9 @@ namespace UI
             LoadDataProgress(data);
             LoadDataAbility(data);
 
-            // This adds a listener on every Load without removing earlier ones, so each upgrade
-            // adds one more open call per click.
+            // Old listeners are cleared first, since Load runs again on this instance after each
+            // upgrade.
+            infoBtn.onClick.RemoveAllListeners();
             infoBtn.onClick.AddListener(() =>
             {
                 if (manager.IteractionLocked) return;
