@@ -42,8 +42,8 @@ public class UnitAnimator : MovieClipController
             if (!IsReflected)
                 return _direction;
 
-            // With 7 stored directions, count is 12, so direction 8 maps to clip 4 drawn flipped,
-            // and -1 maps to 13.
+            // With 7 stored directions, count is 12, so direction 8 maps to clip 4 drawn flipped.
+            // SetDirection stores -1 as 11, which maps to clip 1.
             var count = flashDirectionAmount > 1 ? (flashDirectionAmount - 1) * 2 : flashDirectionAmount;
             var result = count - _direction;
 
@@ -137,6 +137,8 @@ public class UnitAnimator : MovieClipController
         // Rounds to the nearest of count sectors; with 7 directions and 90 degrees, 90 * 12 / 360
         // = 3.
         var tmpDir = Mathf.RoundToInt(angle * count / 360.0f);
+        if (tmpDir < 0)
+            tmpDir = ((tmpDir % count) + count) % count;
 
         if (_direction == tmpDir)
             return;
