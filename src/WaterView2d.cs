@@ -43,7 +43,11 @@ public class WaterView2d : FireTraceView
             iCount = Quantity;
         }
 
-        // When the window is an exact multiple of Delta the divisor is zero.
+        // When the window is an exact multiple of Delta one drop fewer is used so the divisor stays positive.
+        if (iCount > 0 && dDelt - iCount * Delta <= 0f)
+        {
+            iCount--;
+        }
         var koef = dDelt / (dDelt - iCount * Delta);
 
         if (gunnerView != null && shootTime > _fireTime)
