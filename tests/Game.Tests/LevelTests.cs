@@ -216,6 +216,15 @@ sealed class LevelRun
     }
 
     /// <summary>
+    /// A tap on the cell, as the cell layer hands it to the screen.
+    /// </summary>
+    public void Tap(CellModel cell)
+    {
+        Screen.OnCellClick(CellView(cell));
+        Harness.RunUntil(() => !Screen.IteractionLocked);
+    }
+
+    /// <summary>
     /// The menu that LevelGUIManager opens on a built cell.
     /// </summary>
     void LoadTowerMenu(CellModel cell)
@@ -359,6 +368,13 @@ public class LevelTests
         Assert.Equal(60 + 30 + 50, run.Money);
         Assert.NotNull(run.Build(run.Cell(3, 4), 5));
         Assert.Equal(140 - 70, run.Money);
+
+        // A tap on another tower while a tower's menu is open moves the menu there.
+        Assert.NotNull(run.Build(cell, 401));
+        run.Tap(run.Cell(3, 4));
+        run.Tap(cell);
+        Assert.True(run.Screen.ConfirmBuildPanel.gameObject.activeSelf);
+        Assert.Same(cell, ((CellView)Get(run.Screen.ConfirmBuildPanel, "cell")).model);
     }
 
     [Fact]
@@ -575,6 +591,10 @@ public class LevelTests
 
             main.LoadReplayScene(41, "41");
             var replay = LevelRun.Start();
+            // Each shot aims at the unit that it hit in play, the hero included.
+            foreach (var trace in played.Model.Serialize().fireTraceDic)
+                for (int i = 0; i < trace.shootTimeList.Length; i++)
+                    Assert.Equal(trace.targetList[i], replay.Model.fireTraceDic[trace.id].GetTarget(trace.shootTimeList[i] + 0.001f)?.Id);
             replay.View.Speed = LevelView.FAST_SPEED;
             replay.View.UnPauseGame();
             replay.RunToEnd();

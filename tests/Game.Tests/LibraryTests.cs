@@ -33,6 +33,8 @@ public class LibraryTests
             Assert.NotEmpty(table);
         }
         Assert.NotNull(ControlData.instance);
+        // The last grade of an ability has its own value.
+        Assert.Equal(5, ModificatorTypeData.ModificatorTypeDic[83].value);
     }
 
     [Fact]

@@ -70,6 +70,16 @@ public class ProgressRulesTests
         Assert.False(player.CompleteUnlock(tower));
         Assert.Equal(1, model.currencyDict[2]);
         Assert.False(tower.IsUpgradeComplete);
+
+        player.ManualApplyCurrencyDrop(2, 1000);
+        Assert.True(player.CompleteUnlock(tower));
+        player.ManualApplyFragmentDrop(49, 2);
+        var ability = BuffTypeData.itemDic[7];
+        Assert.True(player.Unlock(ability));
+        player.ManualApplyCurrencyDrop(2, 1 - model.currencyDict[2]);
+        Assert.False(player.CompleteUnlock(ability));
+        Assert.Equal(1, model.currencyDict[2]);
+        Assert.False(ability.IsUpgradeComplete);
     }
 
     [Theory]

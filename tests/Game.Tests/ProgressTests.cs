@@ -369,6 +369,14 @@ public class ProgressTests
         Assert.Null(offers.GetAvailableAction());
         Assert.Equal(35, offers.LoseStockLevelId());
         Assert.InRange(offers.StockLeftedTime(BankActionData.LoseAction), 3600 - 5, 3600);
+
+        // Once bought, the next level lost twice has the offer, once.
+        offers.OnPurchaseSucess(BankActionData.LoseAction);
+        offers.AppendLevelLose(41);
+        offers.AppendLevelLose(41);
+        Assert.True(offers.StartLoseAction(offers.LoseStockLevelId()));
+        Assert.Equal(41, offers.LoseStockLevelId());
+        Assert.False(offers.StartLoseAction(41));
     }
 
     [Fact]

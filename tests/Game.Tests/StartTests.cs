@@ -69,6 +69,33 @@ public class StartTests
     }
 
     [Fact]
+    public void TryingAgainAfterAFailedBundleKeepsTheLocalSaveOverTheServers()
+    {
+        var main = Harness.StartGame();
+        Garmerel.Server.GameServerAPI.SaveToServer(main.player.Model.currentData);
+        Harness.RunUntil(() => Newtonsoft.Json.Linq.JObject.Parse(Harness.Server.Kept())["saves"].HasValues);
+        main.player.SaveDebugProgress(1, true);
+        EngineLoop.Quit();
+        Harness.NewProcess();
+        Caching.ClearCache();
+        string cdn = Harness.Server.CdnDir;
+        Harness.Server.CdnDir = System.IO.Directory.CreateTempSubdirectory().FullName;
+        EngineLoop.Reset(Example.LoadScene.NAME);
+        Example.LoadScene.Build();
+        Harness.Blank(Resources.CreatePrefab("GUI/AlertPanel").AddComponent<UI.AlertPanel>());
+        EngineLoop.Launch();
+        Harness.RunUntil(() => Object.FindObjectOfType<UI.AlertPanel>() != null);
+        System.IO.Directory.Delete(Harness.Server.CdnDir);
+        Harness.Server.CdnDir = cdn;
+        Harness.RunUntil(() => !Object.FindObjectOfType<UI.LoadSceneGUIManager>().IteractionLocked);
+
+        ((UnityEngine.UI.Button)Example.LoadScene.Get(Object.FindObjectOfType<UI.AlertPanel>(), "yesBtn")).onClick.Invoke();
+
+        Assert.True(EngineLoop.RunUntil(Example.Program.IsStartFinished, 30));
+        Assert.True(Main.Instance.player.Model.IsLevelComplete(32));
+    }
+
+    [Fact]
     public void AnEmptySaveBecomesANewGame()
     {
         Harness.NewInstall();
