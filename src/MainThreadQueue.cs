@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Queues actions from any thread and runs them in Update on the main thread.
 /// </summary>
-public class Test1 : MonoBehaviour
+public class MainThreadQueue : MonoBehaviour
 {
     System.Object sync = new System.Object();
     List<Action> actions = new List<Action>();
