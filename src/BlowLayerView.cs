@@ -386,9 +386,9 @@ public class BlowLayerView : MonoBehaviour
             {
                 // The effect variant depends on the current hero's data id; any other id, or no
                 // hero, keeps the default prefab.
-                if (hero.data.id == 9)
+                if (hero.data.id == HeroTypeData.Pimpy)
                     name = "FireTrace/BoostEvil2";
-                else if (hero.data.id == 8)
+                else if (hero.data.id == HeroTypeData.Esmeralda)
                     name = "FireTrace/EsmeraldaDebuff";
             }
             view = Create(unit.transform.position, name);
@@ -400,9 +400,9 @@ public class BlowLayerView : MonoBehaviour
 
             if (hero != null)
             {
-                if (hero.data.id == 7)
+                if (hero.data.id == HeroTypeData.Mad_O_Shon)
                     name = "FireTrace/BoostGood2";
-                else if (hero.data.id == 9)
+                else if (hero.data.id == HeroTypeData.Pimpy)
                     name = "FireTrace/BoostGood3";
             }
             view = Create(unit.transform.position, name);

@@ -89,7 +89,7 @@ public class EnemyTypeData
 	/// <summary>
 	/// Tag id 2 marks a flying enemy.
 	/// </summary>
-	public bool IsFlying => tagList.Any(f => f.id == 2);
+	public bool IsFlying => tagList.Any(f => f.id == TagTypeData.FLYING_ENEMY);
 
 	public static readonly Dictionary<int, EnemyTypeData> EnemyTypeDic = new Dictionary<int, EnemyTypeData>();
 	/// <summary>

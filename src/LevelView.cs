@@ -307,23 +307,23 @@ public class LevelView : MonoBehaviour
         {
             SoundView.Instance.Booze(model.fireTime);
             Layers.blow.CreateBooze(model);
-            AchieveByGroup(14);
+            AchieveByGroup(AchievementData.USE_HOLY_LIQUOR_GROUP_ID);
 
             playedAbilityList.Add(model);
         }
-        else if (model.buffId == 12)
+        else if (model.buffId == BuffTypeData.OffertoryId)
         {
             playedAbilityList.Add(model);
             // Called without a null check, so a handler must be subscribed before this buff can
             // fire.
             OnOffertory();
         }
-        else if (model.buffId == 11)
+        else if (model.buffId == BuffTypeData.IndulgentsId)
         {
             playedAbilityList.Add(model);
             OnIndulgents();
         }
-        else if (model.buffId == 13)
+        else if (model.buffId == BuffTypeData.ArchangelId)
         {
             playedAbilityList.Add(model);
             Layers.blow.CreateArchangel(model);
@@ -550,7 +550,7 @@ public class LevelView : MonoBehaviour
 
         if (IsLevelStarted)
         {
-            AchieveByGroup(3);
+            AchieveByGroup(AchievementData.SKIP_WAVE_GROUP_ID);
         }
         else
         {
@@ -816,26 +816,26 @@ public class LevelView : MonoBehaviour
     void CheckAchieve()
     {
         PlayerController player = Main.Instance.player;
-        foreach (int id in AchievementData.GetAchievementIDByGroup(26))
+        foreach (int id in AchievementData.GetAchievementIDByGroup(AchievementData.COMPLETE_CHAPTER_1_GROUP_ID))
         {
-            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(3, AchievementData.itemDic[id].level));
+            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(ChapterData.FIRST_ID, AchievementData.itemDic[id].level));
         }
-        foreach (int id in AchievementData.GetAchievementIDByGroup(27))
+        foreach (int id in AchievementData.GetAchievementIDByGroup(AchievementData.COMPLETE_CHAPTER_2_GROUP_ID))
         {
-            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(4, AchievementData.itemDic[id].level));
+            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(ChapterData.SECOND_ID, AchievementData.itemDic[id].level));
         }
-        foreach (int id in AchievementData.GetAchievementIDByGroup(28))
+        foreach (int id in AchievementData.GetAchievementIDByGroup(AchievementData.COMPLETE_CHAPTER_3_GROUP_ID))
         {
-            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(5, AchievementData.itemDic[id].level));
+            player.TrySetAchieve(id, Main.Instance.player.Model.CompleteChapter(ChapterData.THIRD_ID, AchievementData.itemDic[id].level));
         }
     }
 
     public void AchieveEnemyDeath(EnemyModel enemy)
     {
-        AchieveByGroup(2);
+        AchieveByGroup(AchievementData.KILL_ENEMY_GROUP_ID);
         if (enemy.Data.IsFlying)
         {
-            AchieveByGroup(25);
+            AchieveByGroup(AchievementData.KILL_FLYING_ENEMY_GROUP_ID);
         }
         if (!string.IsNullOrEmpty(enemy.KillerId))
         {
@@ -887,7 +887,7 @@ public class LevelView : MonoBehaviour
     {
         PlayerController player = Main.Instance.player;
         int res = -1;
-        foreach (int id in AchievementData.GetAchievementIDByGroup(33))
+        foreach (int id in AchievementData.GetAchievementIDByGroup(AchievementData.COLLECT_SILVER_GROUP_ID))
         {
             if (player.TrySetAchieve(id, silver))
             {

@@ -390,7 +390,7 @@ public class Main : MonoBehaviour
             SavePayments();
 
             //сток пак который ограничен по времени
-            if (bankTypeData.type != 5)
+            if (bankTypeData.type != BankTypeData.NOT_STOCK_TYPE)
             {
                 BankActionData actionData = BankActionData.GetByBankType(bankTypeData);
 

@@ -321,7 +321,7 @@ public class PlayerController
         Model.currentData.towerSlotUnlockCount = Model.towerSlotUnlockCount;
         Model.Save();
         TryUnlockFullArmorGoogleAchievement();
-        Main.Instance.LogManager.ProcessAdsLog(1);
+        Main.Instance.LogManager.ProcessAdsLog((int)PlayerModel.AdsType.startLevelPanel);
     }
 
     public void OnUpgardeSceneAdsFinished(TowerTypeData tower)
@@ -338,7 +338,7 @@ public class PlayerController
             Model.adsShowInfo.startStamp = PFExtension.GetTimestamp();
         SaveAdsShowInfo();
         SaveTechnology(Model.currentData);
-        Main.Instance.LogManager.ProcessAdsLog(2);
+        Main.Instance.LogManager.ProcessAdsLog((int)PlayerModel.AdsType.upgradeScene);
     }
 
     public void OnWinLevelPanelAdsFinished()
@@ -346,7 +346,7 @@ public class PlayerController
         Model.adsShowInfo.totalX2ShowCount++;
         SaveAdsShowInfo();
         TryUnlockX2AdsGoogleAchievement();
-        Main.Instance.LogManager.ProcessAdsLog(3);
+        Main.Instance.LogManager.ProcessAdsLog((int)PlayerModel.AdsType.levelWinPanel);
     }
 
     /// <summary>
@@ -530,7 +530,7 @@ public class PlayerController
         // This is unlocked once the location that holds level 32 has any progress, whether or not
         // the level itself is complete.
         if (Model.googleAchievmentsUnlocked.Contains(GoogleOneLevelCompleteId) ||
-            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(32).id))
+            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(LevelData.FIRST_ID).id))
             return;
         UnlockGoogleAchievement(GoogleOneLevelCompleteId);
     }
@@ -538,7 +538,7 @@ public class PlayerController
     private void TryUnlockTenLevelComleteGoogleAchievement()
     {
         if (Model.googleAchievmentsUnlocked.Contains(GoogleTenLevelCompleteId) ||
-            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(41).id))
+            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(LevelData.TENTH_ID).id))
             return;
         UnlockGoogleAchievement(GoogleTenLevelCompleteId);
     }
@@ -546,7 +546,7 @@ public class PlayerController
     private void TryUnlockTwentyLevelComleteGoogleAchievement()
     {
         if (Model.googleAchievmentsUnlocked.Contains(GoogleTwentyLevelCompleteId) ||
-            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(197).id))
+            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(LevelData.TWENTY_ID).id))
             return;
         UnlockGoogleAchievement(GoogleTwentyLevelCompleteId);
     }
@@ -554,7 +554,7 @@ public class PlayerController
     private void TryUnlockThirtyLevelComleteGoogleAchievement()
     {
         if (Model.googleAchievmentsUnlocked.Contains(GoogleThirtyLevelCompleteId) ||
-            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(176).id))
+            !Model.LocationDict.ContainsKey(LocationData.GetLocationByLevel(LevelData.THIRTY_ID).id))
             return;
         UnlockGoogleAchievement(GoogleThirtyLevelCompleteId);
     }
@@ -1450,7 +1450,7 @@ public class PlayerController
     {
         if (Model.currentQuality == PlayerModel.QualityType.recommended)
             // Minimal is 1512
-            Model.HasLowMemory = SystemInfo.systemMemorySize < 1512;
+            Model.HasLowMemory = SystemInfo.systemMemorySize < PlayerModel.LOW_MEMOTY_SIZE;
         else if (Model.currentQuality == PlayerModel.QualityType.low)
             Model.HasLowMemory = true;
         else if (Model.currentQuality == PlayerModel.QualityType.high)

@@ -58,7 +58,7 @@ public class TowerStageData
     public float GetDamageMod(int stageNum)
     {
         if (stageNum <= 1) return 1f;
-        int index = (stageNum == 2) ? (int) StageType.Second : (int) StageType.Third;
+        int index = (stageNum == StageLevel.Stage2) ? (int) StageType.Second : (int) StageType.Third;
         return (100f + _damageMod[index]) / 100;
     }
 
@@ -69,7 +69,7 @@ public class TowerStageData
     public float GetCooldownMod(int stageNum)
     {
         if (stageNum <= 1) return 1f;
-        int index = (stageNum == 2) ? (int) StageType.Second : (int) StageType.Third;
+        int index = (stageNum == StageLevel.Stage2) ? (int) StageType.Second : (int) StageType.Third;
         return 100f / (100f + _cooldownMod[index]);
     }
 
@@ -79,7 +79,7 @@ public class TowerStageData
     public int GetRangeAdd(int stageNum)
     {
         if (stageNum <= 1) return 0;
-        int index = (stageNum == 2) ? (int) StageType.Second : (int) StageType.Third;
+        int index = (stageNum == StageLevel.Stage2) ? (int) StageType.Second : (int) StageType.Third;
         return _rangeMod[index];
     }
 }

@@ -39,13 +39,13 @@ namespace UI
             cutTime.text = string.Format("{0}<color=#FFD659FF> {1}</color>", LocaleData.instance.adsRewardPanelTimeCut, cutTimeStr);
             // Remaining views are 4 minus views used: after 1 view it shows 3 of 4.
             charMessage1.text = string.Format(LocaleData.instance.adsRewardPanelShowLeft,
-                4 - Main.Instance.player.Model.adsShowInfo.showCount, 4);
+                PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT - Main.Instance.player.Model.adsShowInfo.showCount, PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT);
 
             // The window reset runs after the remaining count above is built, so that line can
             // still show the count from before the reset.
             Main.Instance.player.TryResetUpgardeSceneAdsShowInfo();
             adsBtnText.text = string.Format("{0}<color=#FFD659FF> {1}</color>/{2}", LocaleData.instance.completeUnlockTowerAdsBtn,
-                Main.Instance.player.Model.adsShowInfo.showCount + 1, 4);
+                Main.Instance.player.Model.adsShowInfo.showCount + 1, PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT);
             adsBtn.onClick.RemoveAllListeners();
             adsBtn.onClick.AddListener(() =>
             {
@@ -91,7 +91,7 @@ namespace UI
         {
             Main.Instance.player.OnUpgardeSceneAdsFinished(data);
 
-            if (Main.Instance.player.Model.adsShowInfo.showCount >= 4)
+            if (Main.Instance.player.Model.adsShowInfo.showCount >= PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT)
             {
                 manager.OpenPanel<CompleteUnlockTowerAlert>("GUI/CompleteUnlockTowerAlert", true, true).
                 Load(data, updateGuiManager, item, data.LeftedTimeUpgradeComplete);
@@ -129,7 +129,7 @@ namespace UI
             {
                 // The ad limit resets 3600 s after the window start: 600 s after the start it
                 // shows 00:50:00. Reaching zero closes the panel.
-                var leftedTimestamp = Mathf.Max(0, 3600 - (PFExtension.GetTimestamp() - Main.Instance.player.Model.adsShowInfo.startStamp));
+                var leftedTimestamp = Mathf.Max(0, PlayerModel.COMPLETE_UPGRADE_TOWER_RESET_STAMP - (PFExtension.GetTimestamp() - Main.Instance.player.Model.adsShowInfo.startStamp));
                 if (leftedTimestamp == 0)
                 {
                     updateGuiManager.TryHideOpenedPanel();

@@ -33,11 +33,11 @@ namespace UI
 
             Main.Instance.player.TryResetUpgardeSceneAdsShowInfo();
             adsBtnText.text = string.Format("{0}<color=#FFD659FF> {1}</color>/{2}", LocaleData.instance.completeUnlockTowerAdsBtn,
-                Main.Instance.player.Model.adsShowInfo.showCount + 1, 4);
+                Main.Instance.player.Model.adsShowInfo.showCount + 1, PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT);
 
             // Once 4 views are used, the ad button counts down to the window reset and opens a
             // popup instead of playing a video.
-            if (Main.Instance.player.Model.adsShowInfo.showCount + 1 > 4)
+            if (Main.Instance.player.Model.adsShowInfo.showCount + 1 > PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT)
             {
                 StartCoroutine(SetAdsLeftedTimeCrtn());
                 adsBtn.onClick.RemoveAllListeners();
@@ -78,7 +78,7 @@ namespace UI
                 manager.TryHideOpenedPanel();
                 manager.Load(data.rootTypeId);
                 // A successful finish counts toward every achievement in group 12.
-                foreach (int id in AchievementData.GetAchievementIDByGroup(12))
+                foreach (int id in AchievementData.GetAchievementIDByGroup(AchievementData.COMPLETE_TIMER_GROUP_ID))
                 {
                     Main.Instance.player.IncAchieve(id, 1);
                 }
@@ -115,7 +115,7 @@ namespace UI
         {
             Main.Instance.player.OnUpgardeSceneAdsFinished(data);
 
-            if (Main.Instance.player.Model.adsShowInfo.showCount >= 4)
+            if (Main.Instance.player.Model.adsShowInfo.showCount >= PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT)
             {
                 manager.OpenPanel<CompleteUnlockTowerAlert>("GUI/CompleteUnlockTowerAlert", true, true).
                 Load(data, updateGuiManager, item, data.LeftedTimeUpgradeComplete);
@@ -150,7 +150,7 @@ namespace UI
         {
             while (true)
             {
-                var leftedTimestamp = Mathf.Max(0, 3600 - (PFExtension.GetTimestamp() - Main.Instance.player.Model.adsShowInfo.startStamp));
+                var leftedTimestamp = Mathf.Max(0, PlayerModel.COMPLETE_UPGRADE_TOWER_RESET_STAMP - (PFExtension.GetTimestamp() - Main.Instance.player.Model.adsShowInfo.startStamp));
                 if (leftedTimestamp == 0)
                 {
                     updateGuiManager.TryHideOpenedPanel();

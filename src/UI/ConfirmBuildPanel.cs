@@ -198,11 +198,11 @@ namespace UI
             LoadBtn(yesBtn, enableBuy, true, () =>
             {
                 cell.levelView.Controller.SpawnTower(cell.levelView.LocalTime, cell.model, data.Id);
-                cell.levelView.AchieveByGroup(4);
+                cell.levelView.AchieveByGroup(AchievementData.BUILD_TOWER_GROUP_ID);
                 // A paused level (speed zero or less) is restarted at speed 10 once the tower is
                 // placed.
                 if (cell.levelView.Speed <= 0)
-                    cell.levelView.Speed = 10;
+                    cell.levelView.Speed = LevelView.NORMAL_SPEED;
             });
 
             buyCurrencyPanel.Load(data.price[0], enableBuy);
@@ -218,7 +218,7 @@ namespace UI
             LoadBtn(yesBtn, true, true, () =>
             {
                 cell.levelView.Controller.RemoveTower(cell.levelView.LocalTime, cell.model);
-                cell.levelView.AchieveByGroup(24);
+                cell.levelView.AchieveByGroup(AchievementData.SELL_TOWER_GROUP_ID);
             });
 
             sellPanel.Load(data.sellDrop[stageNum - 1], true, false);

@@ -37,11 +37,11 @@ namespace UI {
         /// </summary>
         private bool EnemyWithoutDmgModificator {
             get {
-                return dataId == 11
-                    || dataId == 15
-                    || dataId == 31
-                    || dataId == 32
-                    || dataId == 34;
+                return dataId == EnemyTypeData.Cerber
+                    || dataId == EnemyTypeData.Giant
+                    || dataId == EnemyTypeData.Baloon
+                    || dataId == EnemyTypeData.BoomImp
+                    || dataId == EnemyTypeData.Undead;
             }
         }
 

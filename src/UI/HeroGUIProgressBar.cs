@@ -23,16 +23,16 @@ namespace UI
             // unchanged.
             switch (heroId)
             {
-                case 2:
+                case HeroTypeData.ChaplainBlondy:
                     SetValue(chaplainBlondyValues);
                     break;
-                case 3:
+                case HeroTypeData.AbbotDrunkel:
                     SetValue(abbotDrunkelValues);
                     break;
-                case 4:
+                case HeroTypeData.CardinalBorgia:
                     SetValue(cardinalBorgiaValues);
                     break;
-                case 5:
+                case HeroTypeData.Erelim:
                     SetValue(erelimValues);
                     break;
                 default:

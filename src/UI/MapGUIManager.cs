@@ -353,7 +353,7 @@ namespace UI
 
             if (!DLCManager.HasSprite("heroe_01.png"))
             {
-                this.DisableBtn(this.heroBtn, 84);
+                this.DisableBtn(this.heroBtn, DialogData.MAP_HERO_BTN_DIALOG_ID);
             }
             else
             {
@@ -378,7 +378,7 @@ namespace UI
             // SHOP BUTTON
             if (!playerModel.LocationDict.ContainsKey(LocationData.GetLocationByLevel(36).id))
             {
-                this.DisableBtn(this.marketBtn, 83);
+                this.DisableBtn(this.marketBtn, DialogData.MAP_MARKET_BTN_DIALOG_ID);
             }
             else
             {
@@ -421,7 +421,7 @@ namespace UI
             {
                 // Daily bonus unlocks at the location of level 35; until then the glow effect
                 // stays off as well.
-                this.DisableBtn(this.dailyBonusBtn, 114);
+                this.DisableBtn(this.dailyBonusBtn, DialogData.MAP_BONUS_BTN_DIALOG_ID);
             }
             else
             {
@@ -533,7 +533,7 @@ namespace UI
 
                 // Opens automatically at most once per 86400 s (one day), and only when no level
                 // was just played. OpenStockPanel saves the show stamp.
-                if (timestamp - player.Model.lastActionShowStamp > 86400 && Main.Instance.lastPlayedLevelId == 0)
+                if (timestamp - player.Model.lastActionShowStamp > PlayerModel.ACTION_SHOW_INTERVAL && Main.Instance.lastPlayedLevelId == 0)
                 {
                     OpenStockPanel(this.stock, true);
                 }
@@ -738,12 +738,12 @@ namespace UI
 
             // The prefab depends on the bank type: 2 uses the hero panel, 4 the discount panel,
             // and any other type the bundle panel.
-            if (stock.BankType.type == 2)
+            if (stock.BankType.type == BankTypeData.HERO_STOCK_TYPE)
             {
                 StockPanel panel = this.OpenPanel<StockPanel>("GUI/StockHeroPanel");
                 panel.Load(stock, this, forceOpen);
             }
-            else if (stock.BankType.type == 4)
+            else if (stock.BankType.type == BankTypeData.DISCOUNTS_STOCK_TYPE)
             {
                 StockPanel panel = this.OpenPanel<StockPanel>("GUI/StockDiscountPanel");
                 panel.Load(stock, this, forceOpen);

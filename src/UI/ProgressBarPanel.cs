@@ -26,7 +26,7 @@ namespace UI
                 if (manager.LevelView.IsLevelStarted)
                 {
                     // Speeds are 10 for normal and 50 for fast, a 5x ratio.
-                    manager.LevelView.Speed = 10;
+                    manager.LevelView.Speed = LevelView.NORMAL_SPEED;
                     normalSpeedButtonImg.sprite = selectedSprite;
                     fastSpeedButtonImg.sprite = normalSprite;
                 }
@@ -45,7 +45,7 @@ namespace UI
             {
                 if (manager.LevelView.IsLevelStarted)
                 {
-                    manager.LevelView.Speed = 50;
+                    manager.LevelView.Speed = LevelView.FAST_SPEED;
                     normalSpeedButtonImg.sprite = normalSprite;
                     fastSpeedButtonImg.sprite = selectedSprite;
                 }

@@ -89,7 +89,7 @@ namespace UI
 
         private bool EnemyWithoutDmgModificator(int dataId)
         {
-            return dataId == 11 || dataId == 15 || dataId == 31 || dataId == 32 || dataId == 34;
+            return dataId == EnemyTypeData.Cerber || dataId == EnemyTypeData.Giant || dataId == EnemyTypeData.Baloon || dataId == EnemyTypeData.BoomImp || dataId == EnemyTypeData.Undead;
         }
     }
 }

@@ -119,7 +119,7 @@ namespace Garmerel.Server
                 int time = PFExtension.GetTimestamp() - t;
                 // Timestamps are in whole seconds, so the timeout fires somewhere after 15 to 16
                 // seconds.
-                if (time > 15)
+                if (time > Garmerel.Net.Backend_CONST.WWW_REQUEST_TIMEOUT)
                 {
                     www.Dispose();
                     DebugLog(ColorType.Error, DirectionType.Response, requestState.counter, "Request timeout! Response longer then " + time + " s.", t);

@@ -64,7 +64,7 @@ namespace UI.Tutorial
                     levelGuiManager.BuffPanel.onBuffPanelBgGrowFinish += () =>
                     {
                         Debug.Log("onBuffPanelBgGrowFinish");
-                        var buff = levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == 10);
+                        var buff = levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == BuffTypeData.HolyRockId);
                         ShowBuffItem(buff);
                     };
                 };
@@ -112,8 +112,8 @@ namespace UI.Tutorial
 			}
 			levelGuiManager.BuffPanel.OnOpen += delegate
 			{
-				Debug.AssertFormat(levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == 10) != null,
-					"В панели бафов нет бафа Holy Rock id {0} для туториала", 10);
+				Debug.AssertFormat(levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == BuffTypeData.HolyRockId) != null,
+					"В панели бафов нет бафа Holy Rock id {0} для туториала", BuffTypeData.HolyRockId);
 			};
 			var player = Main.Instance.player;
 
@@ -121,13 +121,13 @@ namespace UI.Tutorial
 
 			// Sets the count to 1 only when it is missing or below 1; a larger count is left
 			// alone.
-			if (!player.Model.buffDict.ContainsKey(10))
+			if (!player.Model.buffDict.ContainsKey(BuffTypeData.HolyRockId))
 			{
-                player.Model.buffDict.Add(10, 1);
+                player.Model.buffDict.Add(BuffTypeData.HolyRockId, 1);
 			}
-			else if (player.Model.buffDict[10] < 1)
+			else if (player.Model.buffDict[BuffTypeData.HolyRockId] < 1)
 			{
-				player.Model.buffDict[10] = 1;
+				player.Model.buffDict[BuffTypeData.HolyRockId] = 1;
 			}
 
 			#endregion
@@ -157,7 +157,7 @@ namespace UI.Tutorial
 			// attached to.
 			if (onBuffItemClick != null)
 			{
-				var buff = levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == 10);
+				var buff = levelGuiManager.BuffPanel.ItemList.FirstOrDefault(f => f.data.id == BuffTypeData.HolyRockId);
 				if (buff != null)
 				{
 					buff.Button.onClick.RemoveListener(onBuffItemClick);

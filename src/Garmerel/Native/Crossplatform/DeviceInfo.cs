@@ -192,7 +192,7 @@ namespace Garmerel.Native.Crossplatform
 		private static bool HasInternetCheckTimeoutPassed()
 		{
 			int timestamp = PFExtensions.PFExtension.GetTimestamp();
-			if (timestamp - _prevTimestamp < 5)
+			if (timestamp - _prevTimestamp < Garmerel.Net.Backend_CONST.INTERNET_CHECK_TIMEOUT)
 			{
 				return false;
 			}
@@ -221,7 +221,7 @@ namespace Garmerel.Native.Crossplatform
 
 
 				int time = PFExtensions.PFExtension.GetTimestamp() - t;
-				if (time > 3)
+				if (time > Garmerel.Net.Backend_CONST.PING_REQUEST_TIMEOUT)
 				{
 					www.Dispose ();
 					fail();

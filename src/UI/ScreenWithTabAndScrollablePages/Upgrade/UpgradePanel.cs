@@ -421,7 +421,7 @@ namespace UI.ScreenWithTabAndScrollablePages.Upgrade
 							
 							// Achievements in group 12 are counted each time an upgrade is
 							// finished early.
-							foreach (int achieveID in AchievementData.GetAchievementIDByGroup(12))
+							foreach (int achieveID in AchievementData.GetAchievementIDByGroup(AchievementData.COMPLETE_TIMER_GROUP_ID))
 							{
 								Main.Instance.player.IncAchieve(achieveID);
 							}
