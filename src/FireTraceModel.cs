@@ -240,12 +240,12 @@ public class FireTraceModel
     float finish = hitTimeList[n];
 
     UnitModel target = _targetList[n];
-    float hp = target.GetDeathTime(start);
+    float deathTime = target.GetDeathTime(start);
 
     // если юнита убьют до достижения
-    if (hp < finish)
+    if (deathTime < finish)
     {
-      return hp;
+      return deathTime;
     }
 
     return finish;

@@ -85,8 +85,8 @@ namespace UI
         void OnInternetFail()
         {
             // If an alert is already open, a second internet alert is not stacked on top of it.
-            AlertPanel draftUpgradeTutorialPanel = FindObjectOfType<AlertPanel>();
-            if (draftUpgradeTutorialPanel != null)
+            AlertPanel alert = FindObjectOfType<AlertPanel>();
+            if (alert != null)
             {
                 return;
             }

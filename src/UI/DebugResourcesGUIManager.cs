@@ -108,11 +108,11 @@ namespace UI
                 {
                     continue;
                 }
-                var currencyTypeData = FragmentTypeData.FragmentTypeDic[item.Key];
+                var fragmentTypeData = FragmentTypeData.FragmentTypeDic[item.Key];
                 var count = item.Value;
                 if (count > 0)
                 {
-                    stringBuilder.Append($"{currencyTypeData.title}: {count}, ");
+                    stringBuilder.Append($"{fragmentTypeData.title}: {count}, ");
                 }
             }
             fragmentCount.text = stringBuilder.ToString();

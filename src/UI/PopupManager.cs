@@ -105,9 +105,9 @@ namespace UI
             {
                 var corners = new Vector3[4];
                 pan.GetComponent<RectTransform>().GetWorldCorners(corners);
-                var notAllFit = corners.All(corner =>
+                var allFit = corners.All(corner =>
                     screenRect.Contains(RectTransformUtility.WorldToScreenPoint(Camera.main, corner)));
-                if (!notAllFit)
+                if (!allFit)
                 {
                     continue;
                 }

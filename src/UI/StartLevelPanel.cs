@@ -400,8 +400,8 @@ namespace UI
             var levelData = LevelData.LevelDic[levelId];
             var dropList = Main.Instance.player.Model.GetLevelDrop(levelData);
 
-            var dropGold = 0;
-            var dropDiamonds = 0;
+            var dropHard = 0;
+            var dropSoft = 0;
             var dropFragmentsOrder = 0;
             var dropBuffs = 0;
 
@@ -412,10 +412,10 @@ namespace UI
                     case ResourceType.Currency:
                         switch (item.TypeId)
                         {
-                            // Currency type 2 is counted as gold and type 5 as diamonds. Other
+                            // Currency type 2 is counted as hard and type 5 as soft. Other
                             // currency types are ignored.
-                            case 2: dropGold += item.Quantity; break;
-                            case 5: dropDiamonds += item.Quantity; break;
+                            case 2: dropHard += item.Quantity; break;
+                            case 5: dropSoft += item.Quantity; break;
                         }
                         break;
                     case ResourceType.Fragment:
@@ -428,8 +428,8 @@ namespace UI
             }
                 
             bottomController.SetDrop(
-                hard: dropGold,
-                soft: dropDiamonds,
+                hard: dropHard,
+                soft: dropSoft,
                 fragment: dropFragmentsOrder,
                 buff: dropBuffs);
         }
@@ -439,17 +439,17 @@ namespace UI
             var levelData = LevelData.LevelDic[levelId];
             var dropList = Main.Instance.player.Model.GetSecondDrop(levelData);
 
-            var dropDiamonds = 0;
+            var dropSoft = 0;
 
             foreach (var item in dropList)
             {
                 if (item.ResourceType == ResourceType.Currency && item.TypeId == 5)
                 {
-                    dropDiamonds += item.Quantity;
+                    dropSoft += item.Quantity;
                 }
             }
 
-            bottomController.SetDrop(hard: 0, soft: dropDiamonds, fragment: 0, buff: 0);
+            bottomController.SetDrop(hard: 0, soft: dropSoft, fragment: 0, buff: 0);
         }
 
         public void ReloadSelected(TowerTypeData data)
