@@ -151,8 +151,8 @@ public class Main : MonoBehaviour
     public int HeroTab { get; private set; }
     public int TowerId { get; private set; }
 
-    public LocationData Locаtion { get { return LocationData.GetLocationByLevel(LevelId); } }
-    public LocationData LastCompleteLocаtion { get { return LocationData.GetLocationByLevel(LastCompleteLevel); } }
+    public LocationData Location { get { return LocationData.GetLocationByLevel(LevelId); } }
+    public LocationData LastCompleteLocation { get { return LocationData.GetLocationByLevel(LastCompleteLevel); } }
 
     public readonly List<IResourceItem> ChestDropList = new List<IResourceItem>();
     public List<int> lastClosedLocations = new List<int>();
@@ -427,9 +427,9 @@ public class Main : MonoBehaviour
         LevelId = levelId;
         // Keeps a copy of the location's progress before the level is played. The location is
         // looked up from LevelId, so LevelId must be set first.
-        if (player.Model.LocationDict.ContainsKey(Locаtion.id))
+        if (player.Model.LocationDict.ContainsKey(Location.id))
         {
-            LocationProgress location = player.Model.LocationDict[Locаtion.id];
+            LocationProgress location = player.Model.LocationDict[Location.id];
             oldLocationProgress = new LocationProgress(location);
         }
         LevelMode = type;

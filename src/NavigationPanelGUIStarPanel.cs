@@ -30,8 +30,8 @@ public class NavigationPanelGUIStarPanel : MonoBehaviour
         newCount = player.model.locationCompleteDict.Sum(item => item.Value.baseLevelStarCount);
 
         LocationProgress locationProgress;
-        LevelIconData lastCompleteLocаtion = Main.Instance.LastCompleteLocаtion;
-        if (lastCompleteLocаtion == null || !player.model.locationCompleteDict.TryGetValue(Main.Instance.LastCompleteLocаtion.id, out locationProgress))
+        LevelIconData lastCompleteLocation = Main.Instance.LastCompleteLocation;
+        if (lastCompleteLocation == null || !player.model.locationCompleteDict.TryGetValue(Main.Instance.LastCompleteLocation.id, out locationProgress))
         {
             count.text = newCount.ToString();
         }

@@ -667,7 +667,7 @@ namespace UI
                 this.mapLevelItemDict.Add(location.IconId, levelItem);
                 // The location that was just completed is loaded with its old progress, so
                 // AnimateIcons can animate from the old progress to the new one.
-                if (Main.Instance.LastCompleteLocаtion != null && Main.Instance.LastCompleteLocаtion.id == location.IconId)
+                if (Main.Instance.LastCompleteLocation != null && Main.Instance.LastCompleteLocation.id == location.IconId)
                     levelItem.Load(location, Main.Instance.oldLocationProgress, this);
                 else
                 {
@@ -813,13 +813,13 @@ namespace UI
         }
 
         /// <summary>
-        /// Precondition: LastCompleteLocаtion is set and its icon exists in mapLevelItemDict,
+        /// Precondition: LastCompleteLocation is set and its icon exists in mapLevelItemDict,
         /// otherwise the lookup throws.
         /// </summary>
         private void AnimateIcons()
         {
             // Animate appear
-            int id = Main.Instance.LastCompleteLocаtion.id;
+            int id = Main.Instance.LastCompleteLocation.id;
             LocationProgress locationProgress;
             Main.Instance.player.Model.LocationDict.TryGetValue(id, out locationProgress);
             mapLevelItemDict[id].AnimateForLastComplete(Main.Instance.oldLocationProgress, locationProgress);
