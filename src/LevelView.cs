@@ -186,8 +186,7 @@ public class LevelView : MonoBehaviour
                 {
                     ModificatorTypeData mdf = Main.Instance.player.Model.GetHeroUpgradeModificator(hero, a);
                     if (mdf == null) continue;
-                    AbilityData v = new AbilityData(id, mdf);
-                    abilityList.Add(v);
+                    abilityList.Add(new AbilityData(id, mdf));
                     id++;
                 }
             }

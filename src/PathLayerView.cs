@@ -108,7 +108,7 @@ public class PathLayerView: MonoBehaviour
         {
             this._itemList.Add(item);
         }
-        ((Component) item).gameObject.SetActive(true);
+        item.gameObject.SetActive(true);
         return item;
     }
 

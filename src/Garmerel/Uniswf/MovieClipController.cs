@@ -317,8 +317,7 @@ namespace Garmerel.Uniswf
                     {
                         if (ap.Name != actionName)
                         {
-                            var newAp = new ActionPlay(actionData, localTime, false);
-                            _onePlayAction[i] = newAp;
+                            _onePlayAction[i] = new ActionPlay(actionData, localTime, false);
                         }
 
                         return actionData.Time;
@@ -326,8 +325,7 @@ namespace Garmerel.Uniswf
                 }
 
                 // Added at the end without sorting; SortAction reorders the queue by start time.
-                ActionPlay ap4 = new ActionPlay(actionData, localTime, false);
-                _onePlayAction.Add(ap4);
+                _onePlayAction.Add(new ActionPlay(actionData, localTime, false));
             }
 
             return actionData.Time;
