@@ -102,19 +102,26 @@ namespace UI
         }
         //--------------------------
         //------------------------- TAP CONTROLS
+        /// <summary>
+        /// Back while pausing is off: StartLevelPanel.Close then only leaves its tower-change mode,
+        /// so it stays on the stack; any other top panel is closed and taken off it.
+        /// </summary>
+        protected void CloseTopPanelWhilePauseIsOff()
+        {
+            if (IteractionLocked || !openedPanel.Any())
+                return;
+            if (openedPanel.Last() is StartLevelPanel)
+                openedPanel.Last().Close();
+            else
+                TryHideOpenedPanel();
+        }
+
         public virtual void OnBackClick()
         {
             // While pausing is off, back only closes the top panel and never leaves the scene.
-            // StartLevelPanel.Close then only leaves its tower-change mode, so it stays on the stack.
             if (!CanPause)
             {
-                if (!IteractionLocked && openedPanel.Any())
-                {
-                    if (openedPanel.Last() is StartLevelPanel)
-                        openedPanel.Last().Close();
-                    else
-                        TryHideOpenedPanel();
-                }
+                CloseTopPanelWhilePauseIsOff();
                 return;
             }
 

@@ -270,17 +270,10 @@ namespace UI
 
         public override void OnBackClick()
         {
-            // When pausing is not allowed, Back only closes the topmost panel. StartLevelPanel.Close
-            // then only leaves its tower-change mode, so it stays on the stack.
+            // When pausing is not allowed, Back only closes the topmost panel.
             if (!CanPause)
             {
-                if (!IteractionLocked && openedPanel.Any())
-                {
-                    if (openedPanel.Last() is StartLevelPanel)
-                        openedPanel.Last().Close();
-                    else
-                        TryHideOpenedPanel();
-                }
+                CloseTopPanelWhilePauseIsOff();
                 return;
             }
 
