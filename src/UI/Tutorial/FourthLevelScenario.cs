@@ -27,7 +27,6 @@ namespace UI.Tutorial
         private GameObject firstCellObj;
         private GameObject secondCellObj;
         private BuildItem holyPost;
-        private bool holyPostClicked;
 
         int enemyKilledCount;
 
@@ -120,7 +119,7 @@ namespace UI.Tutorial
             // Colliders are turned off so a tap on the dimmed overlay can't close the build panel.
             tutorialManager.SetCollidersEnabled(false); // Чтобы случайно не закрыть панель постройки
             // OnOpen is cleared once it fires, but the holy post's OnClick stays on the build item
-            // for the whole level, so its handler runs only for the first click.
+            // for the whole level, so its handler removes itself on the first click.
             levelGuiManager.BuildPanel.OnOpen += () =>
             {
                 tutorialManager.HightlightUIObject(holyPost.gameObject, true);
@@ -128,8 +127,7 @@ namespace UI.Tutorial
 
                 holyPost.OnClick += () =>
                 {
-                    if (holyPostClicked) return;
-                    holyPostClicked = true;
+                    holyPost.OnClick = null;
                     LogStep();
 
                     // Панель подтверждения
