@@ -180,18 +180,6 @@ public static class DLCManager
         return null;
     }
 
-    public static Sprite[] LoadAllSpriteFromAtlas(string name )
-    {
-        foreach (var bundle in assetBundleRefs.Values)
-        {
-            // Loads from the first bundle the dictionary yields; null only when no bundle is
-            // registered.
-            return bundle.LoadAssetWithSubAssets<Sprite>(name);
-        }
-        Debug.LogFormat("Can't find sprite in bundle! {0} ", name);
-        return null;
-    }
-
     private static IEnumerator Ping()
     {
         _checkConnection = false;
