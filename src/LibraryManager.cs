@@ -153,7 +153,7 @@ public class LibraryManager : MonoBehaviour
         Debug.Log("Данные из Админки загружены в Клиент.");
     }
 
-    private JSONContainer LoadFromJSON(string lang)
+    private JSONContainer LoadFromJSON(string lang, int redirectCount = 0)
     {
         WWW myWWW = new WWW(GetUrl(lang));
         while (true)
@@ -166,10 +166,15 @@ public class LibraryManager : MonoBehaviour
                     return null;
                 }
                 // A body that contains "redirect" is not parsed. The same language is requested
-                // again instead.
+                // again instead, up to three times, as Server follows redirects; the fourth fails.
                 if (myWWW.text.Contains("redirect"))
                 {
-                    return LoadFromJSON(lang);
+                    if (redirectCount > 2)
+                    {
+                        Debug.LogError(myWWW.text);
+                        return null;
+                    }
+                    return LoadFromJSON(lang, redirectCount + 1);
                 }
                 else
                 {

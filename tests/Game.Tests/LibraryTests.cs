@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -48,5 +49,26 @@ public class LibraryTests
 
         Assert.Throws<ArgumentException>(() => library.LoadData(Main.LangType.en));
         Assert.Empty(LevelData.LevelDic);
+    }
+
+    [Fact]
+    public void LoadGivesUpOnALibraryServerThatKeepsRedirecting()
+    {
+        Harness.NewInstall();
+        string dataDir = Harness.Server.DataDir;
+        Harness.Server.DataDir = Path.Combine(StandInSettings.DataPath, "redirecting");
+        Directory.CreateDirectory(Harness.Server.DataDir);
+        foreach (var lang in new[] { "ru", "en" })
+            File.WriteAllText(Path.Combine(Harness.Server.DataDir, "lib." + lang + ".json"), "{\"redirect\":{\"host\":\"127.0.0.1\",\"pid\":\"1\"}}");
+        try
+        {
+            var library = new GameObject("Library").AddComponent<LibraryManager>();
+            library.Load();
+            Assert.Equal(new GameServer.JSONContainer[2], library.jsonContainer);
+        }
+        finally
+        {
+            Harness.Server.DataDir = dataDir;
+        }
     }
 }
