@@ -32,6 +32,8 @@ public class TowerModelReplay : GunnerModelReplay
     public float removeTime = 0;
 
     public int dataType;
+
+    public int stageNum;
 }
 
 [System.Serializable]

@@ -49,6 +49,7 @@ public class TowerModel : GunnerModel
 		birthTime = replay.birthTime;
 		removeTime = replay.removeTime;
 		data = TowerTypeData.itemDic[replay.dataType];
+		stageNum = replay.stageNum;
 	}
 
 	public override List<AbilityData> AbilityList
@@ -180,7 +181,8 @@ public class TowerModel : GunnerModel
 			cell = LevelModel.cellList.IndexOf(cell),
 			birthTime = birthTime,
 			removeTime = removeTime,
-			dataType = data.Id
+			dataType = data.Id,
+			stageNum = stageNum
 		};
 		replay = (TowerModelReplay)SerializeGunner(replay);
 		return replay;	

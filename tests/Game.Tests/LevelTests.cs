@@ -591,6 +591,7 @@ public class LevelTests
 
             main.LoadReplayScene(41, "41");
             var replay = LevelRun.Start();
+            Assert.Equal(played.Model.towerList.Select(t => t.stageNum), replay.Model.towerList.Select(t => t.stageNum));
             // Each shot aims at the unit that it hit in play, the hero included.
             foreach (var trace in played.Model.Serialize().fireTraceDic)
                 for (int i = 0; i < trace.shootTimeList.Length; i++)
