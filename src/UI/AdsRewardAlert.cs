@@ -37,13 +37,13 @@ namespace UI
             var cutTimeStr = string.Format(LocaleData.instance.commonHourMinSecFormat, 
                 cutTimeOffset.Days * 24 + cutTimeOffset.Hours, cutTimeOffset.Minutes, cutTimeOffset.Seconds);
             cutTime.text = string.Format("{0}<color=#FFD659FF> {1}</color>", LocaleData.instance.adsRewardPanelTimeCut, cutTimeStr);
+            // The window reset runs before the remaining count is built, so the count and the
+            // button below show the same window.
+            Main.Instance.player.TryResetUpgardeSceneAdsShowInfo();
             // Remaining views are 4 minus views used: after 1 view it shows 3 of 4.
             charMessage1.text = string.Format(LocaleData.instance.adsRewardPanelShowLeft,
                 PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT - Main.Instance.player.Model.adsShowInfo.showCount, PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT);
 
-            // The window reset runs after the remaining count above is built, so that line can
-            // still show the count from before the reset.
-            Main.Instance.player.TryResetUpgardeSceneAdsShowInfo();
             adsBtnText.text = string.Format("{0}<color=#FFD659FF> {1}</color>/{2}", LocaleData.instance.completeUnlockTowerAdsBtn,
                 Main.Instance.player.Model.adsShowInfo.showCount + 1, PlayerModel.COMPLETE_UPGRADE_TOWER_MAX_ADS_COUNT);
             adsBtn.onClick.RemoveAllListeners();

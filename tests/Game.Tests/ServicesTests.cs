@@ -234,7 +234,8 @@ public class ServicesTests
 
     /// <summary>
     /// The research ad (AdsRewardAlert): a watched video cuts 1800 s from the tower's research and
-    /// opens the hour's ad window.
+    /// opens the hour's ad window; the next panel, opened once the window is over, counts the
+    /// views left from the new window.
     /// </summary>
     [Fact]
     public void AWatchedResearchAdCutsTheResearchTime()
@@ -249,12 +250,22 @@ public class ServicesTests
         try
         {
             player.TryResetUpgardeSceneAdsShowInfo();
-            main.appodealRewardedVideoAdListener.ShowVideo(() => player.OnUpgardeSceneAdsFinished(tower), null);
+            Blank(Resources.CreatePrefab("GUI/AdsRewardPanel").AddComponent<AdsRewardAlert>());
+            var screen = Screen<UpdateGUIManager>("UpdateGUIManager");
+            Blank(screen).gameObject.SetActive(true);
+            var alert = screen.OpenPanel<AdsRewardAlert>("GUI/AdsRewardPanel", true, true);
+            alert.Load(tower, screen, null);
+            main.appodealRewardedVideoAdListener.ShowVideo(alert.OnAdsFinished, null);
 
             Assert.InRange(tower.LeftedTimeUpgradeComplete, -1201, -1200);
             Assert.Equal(1800, player.Model.gradeDict[tower.rootTypeId].adsCut);
             Assert.Equal(1, player.Model.adsShowInfo.showCount);
             Assert.NotEqual(0, player.Model.adsShowInfo.startStamp);
+
+            player.Model.adsShowInfo.startStamp -= 3601;
+            screen.OpenPanel<AdsRewardAlert>("GUI/AdsRewardPanel", true, true).Load(tower, screen, null);
+            alert = screen.GetComponentsInChildren<AdsRewardAlert>(true).Last();
+            Assert.Equal(string.Format(LocaleData.instance.adsRewardPanelShowLeft, 4, 4), ((Text)Get(alert, "charMessage1")).text);
         }
         finally
         {
