@@ -131,7 +131,7 @@ namespace UI.Tutorial {
 		}
 
 		private void ShowDialog2() {
-			var dialogPanel = mapGuiManager.ShowDialogPanel(dialogIds[3], false, true, true, true);
+			var dialogPanel = mapGuiManager.ShowDialogPanel(dialogIds[0], false, true, true, true);
 			dialogPanel.OnClose += () => {
 				//Переход к основным
 				var tutorialManager = Panel.Show(mapGuiManager, mapGuiManager.StartLevelPanel.PlayBtn.gameObject, false);
