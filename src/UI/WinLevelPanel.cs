@@ -17,9 +17,11 @@ namespace UI
 
         public override void Load(BaseGUIManager gui = null)
         {
-            base.Load(gui);
-
+            // In the level scene the base Load clears the drop list, so the coin drop is taken
+            // first.
             LoadAdsPanel();
+
+            base.Load(gui);
         }
 
         private void LoadAdsPanel()
