@@ -262,9 +262,9 @@ public class ServicesTests
             Assert.Equal(1, player.Model.adsShowInfo.showCount);
             Assert.NotEqual(0, player.Model.adsShowInfo.startStamp);
 
-            player.Model.adsShowInfo.startStamp -= 3601;
-            screen.OpenPanel<AdsRewardAlert>("GUI/AdsRewardPanel", true, true).Load(tower, screen, null);
-            alert = screen.GetComponentsInChildren<AdsRewardAlert>(true).Last();
+            player.Model.adsShowInfo.startStamp -= PlayerModel.COMPLETE_UPGRADE_TOWER_RESET_STAMP + 1;
+            alert = screen.OpenPanel<AdsRewardAlert>("GUI/AdsRewardPanel", true, true);
+            alert.Load(tower, screen, null);
             Assert.Equal(string.Format(LocaleData.instance.adsRewardPanelShowLeft, 4, 4), ((Text)Get(alert, "charMessage1")).text);
         }
         finally
